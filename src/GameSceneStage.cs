@@ -831,7 +831,7 @@ public class GameSceneStage : StageManager.Stage
     // 根据动作时间 得到移动游戏时间的速度
     private float _getGameTimeRateWithAct(float actTime)
     {
-        GameWorldSystem system = m_world.system;
+        GameWorldManager.SystemConfig system = m_world.system;
         // Short actions take act_minRealTime real seconds and long ones act_maxRealTime; between
         // the two ranges the real duration is linearly interpolated, so the rate is always actTime
         // over the chosen real time.

@@ -413,7 +413,6 @@ public class Player : Character
 
     public void AttributeRevise(AttributeData data)
     {
-        object type1 = info.getFieldValue(data.index1);
         if (data.index1 > -1)
         {
             // The change is subtracted, so passing the AttributeData returned by
@@ -553,9 +552,8 @@ public class Player : Character
             if (FinalValue <= ReviseMin && NowValue > ReviseMin)
             {
                 // For example, with current 30, minimum 20 and a computed change of -25, the
-                // change becomes -10 and the value ends at 20. This is the negative of NowValue -
-                // ReviseMin, so the returned change is reported as positive.
-                AdjustValue = NowValue - ReviseMin;
+                // change becomes -10 (ReviseMin - NowValue) and the value ends at 20.
+                AdjustValue = ReviseMin - NowValue;
                 FinalValue = ReviseMin;
             }
             else if (NowValue < ReviseMin)

@@ -15,7 +15,7 @@ public class SceneEditStageEx : StageManager.Stage
     public InputField sceneNameInputUI;
     public Image recycleBinButtonUI;
 
-    private SceneEditorEx m_sceneEditor;
+    private SceneEditor m_sceneEditor;
 
     //零件缓存
     private bool m_isPartTouched;
@@ -31,7 +31,7 @@ public class SceneEditStageEx : StageManager.Stage
     
     protected override bool _onInit()
     {
-        m_sceneEditor = transform.parent.GetComponent<SceneEditorEx>();
+        m_sceneEditor = transform.parent.GetComponent<SceneEditor>();
         if(m_sceneEditor == null)
         {
             Debug.LogError("Not found SceneEditor! :in " + sName);
@@ -83,7 +83,7 @@ public class SceneEditStageEx : StageManager.Stage
         // These locals are computed and then not used.
         Rect tempRect = Camera.main.pixelRect;
         Vector2 tempSize = tempRect.size;
-        tempSize.Set(m_sceneEditor.cameraSize.x, m_sceneEditor.cameraSize.y);
+        tempSize.Set(m_sceneEditor.camSize.x, m_sceneEditor.camSize.y);
         m_sceneEditor.pathsViewer.gameObject.SetActive(false);
 
     }

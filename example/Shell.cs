@@ -1,0 +1,331 @@
+using System;
+using System.Globalization;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// 宿主: does Unity's part for one program (game, maker): sets the data paths, registers the
+/// prefabs, builds the program's scene, runs frames of a fixed time and turns host lines (JOBS.md)
+/// into input. run and exec return what they print, so tests drive it without stdin.
+/// </summary>
+public class Shell
+{
+	public const float frameTime = 1f / 30f;
+
+	// Overrides for tests (null: the defaults below); the environment variable GAME_DATA_DIR also
+	// sets the per-user folder.
+	public static string persistentPath;
+	public static string streamingAssetsPath;
+
+	public bool quitted;
+
+	/// <summary>
+	/// The repo root: the folder holding src/Game.csproj, looked for upward from the current
+	/// directory and from the program's own folder.
+	/// </summary>
+	public static string root()
+	{
+		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+		{
+			for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
+			{
+				if (File.Exists(Path.Combine(d.FullName, "src", "Game.csproj")))
+				{
+					return d.FullName;
+				}
+			}
+		}
+		throw new DirectoryNotFoundException("src/Game.csproj not found above " + Directory.GetCurrentDirectory());
+	}
+
+	// mode: game or maker; arg: the maker's scene layout (default the home)
+	public string run(string mode, string arg = null)
+	{
+		Host.Reset();
+		// statics a fresh Unity process starts without (tests run several programs in one)
+		PrefabFactory.instance.releaseAssets();
+		Map.instance.clear();
+
+		Application.dataPath = Path.Combine(root(), "src");
+		Application.streamingAssetsPath = streamingAssetsPath ?? Application.dataPath + "/StreamingAssets";
+		Application.persistentDataPath = persistentPath ?? Environment.GetEnvironmentVariable("GAME_DATA_DIR")
+			?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Game");
+		Screen.SetResolution(1280, 720, false);
+		Prefabs.register();
+
+		switch (mode)
+		{
+			case "maker":
+				Host.LoadScene(() => Layouts.maker(arg));
+				break;
+			case "game":
+				Host.LoadScene(() => Layouts.mainGame());
+				break;
+			default:
+				return "unknown mode: " + mode + "\n";
+		}
+		Host.Step(frameTime);
+		return string.Empty;
+	}
+
+	public string exec(string line)
+	{
+		string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		if (a.Length == 0 || a[0].StartsWith("#"))
+		{
+			return string.Empty;
+		}
+		try
+		{
+			return _exec(a, line);
+		}
+		catch (Exception e)
+		{
+			return "error: " + e.Message + "\n";
+		}
+	}
+
+	string _exec(string[] a, string line)
+	{
+		switch (a[0])
+		{
+			case "wait":
+				steps((int)Math.Round(num(a[1]) / frameTime));
+				break;
+			case "tap":
+				pointer(world(num(a[1]), num(a[2])), null);
+				Input.SetMouseButton(0, true);
+				steps(1);
+				Input.SetMouseButton(0, false);
+				steps(1);
+				break;
+			case "click":
+				{
+					GameObject go = findUI(a[1]);
+					pointer(Input.mousePosition, go);
+					Input.SetMouseButton(0, true);
+					send(go, true);
+					steps(1);
+					Input.SetMouseButton(0, false);
+					send(go, false);
+					Button b = go.GetComponent<Button>();
+					if (b != null)
+					{
+						b.onClick.Invoke();
+					}
+					steps(1);
+					pointer(Input.mousePosition, null);
+				}
+				break;
+			case "hold":
+				{
+					GameObject go = findUI(a[1]);
+					pointer(Input.mousePosition, go);
+					Input.SetMouseButton(0, true);
+					send(go, true);
+					steps(1);
+				}
+				break;
+			case "release":
+				{
+					GameObject go = findUI(a[1]);
+					Input.SetMouseButton(0, false);
+					send(go, false);
+					steps(1);
+					pointer(Input.mousePosition, null);
+				}
+				break;
+			case "type":
+				{
+					InputField f = findUI(a[1]).GetComponent<InputField>();
+					f.text = string.Join(" ", a, 2, a.Length - 2);
+					f.onEndEdit.Invoke(f.text);
+					steps(1);
+				}
+				break;
+			case "select":
+				findUI(a[1]).GetComponent<Dropdown>().value = (int)num(a[2]);
+				steps(1);
+				break;
+			case "drag":
+				{
+					Vector3 p1 = world(num(a[1]), num(a[2]));
+					Vector3 p2 = world(num(a[3]), num(a[4]));
+					bool ctrl = a.Length > 5 && a[5] == "ctrl";
+					Input.SetKey(KeyCode.LeftControl, ctrl);
+					pointer(p1, null);
+					Input.SetMouseButton(0, true);
+					steps(1);
+					for (int i = 1; i <= 10; i++)
+					{
+						Input.SetMousePosition(p1 + (p2 - p1) * (i / 10f));
+						steps(1);
+					}
+					Input.SetMouseButton(0, false);
+					steps(1);
+					Input.SetKey(KeyCode.LeftControl, false);
+				}
+				break;
+			case "set":
+				set(a[1], a[2], a[3]);
+				steps(1);
+				break;
+			case "screen":
+				return ScreenText.print();
+			case "quit":
+				Host.Quit();
+				quitted = true;
+				break;
+			default:
+				return "unknown host line: " + line + "\n";
+		}
+		return string.Empty;
+	}
+
+	public void steps(int n)
+	{
+		for (int i = 0; i < n; i++)
+		{
+			Host.Step(frameTime);
+		}
+	}
+
+	static float num(string s)
+	{
+		return float.Parse(s, CultureInfo.InvariantCulture);
+	}
+
+	// a world point as the screen point the camera shows it at
+	static Vector3 world(float x, float y)
+	{
+		return Camera.main.WorldToScreenPoint(new Vector3(x, y, 0));
+	}
+
+	static void pointer(Vector3 screenPos, GameObject target)
+	{
+		Input.SetMousePosition(screenPos);
+		if (EventSystem.current != null)
+		{
+			EventSystem.current.pointerTarget = target;
+		}
+	}
+
+	// pointer down or up to the UI object's handlers, as the event system sends them
+	static void send(GameObject go, bool down)
+	{
+		PointerEventData data = new PointerEventData(EventSystem.current);
+		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+		{
+			if (down && mb is IPointerDownHandler)
+			{
+				((IPointerDownHandler)mb).OnPointerDown(data);
+			}
+			else if (!down && mb is IPointerUpHandler)
+			{
+				((IPointerUpHandler)mb).OnPointerUp(data);
+			}
+		}
+	}
+
+	/// <summary>
+	/// The visible UI element named so, by object name first, then by its label or text.
+	/// </summary>
+	public static GameObject findUI(string name)
+	{
+		GameObject found = null;
+		foreach (bool byLabel in new[] { false, true })
+		{
+			foreach (GameObject r in Host.roots.ToArray())
+			{
+				found = found ?? _findUI(r, name, byLabel);
+			}
+		}
+		if (found == null)
+		{
+			throw new ArgumentException("no visible UI element " + name);
+		}
+		return found;
+	}
+
+	static GameObject _findUI(GameObject go, string name, bool byLabel)
+	{
+		if (!go.activeInHierarchy || go.GetComponent<Character>() != null)
+		{
+			return null;
+		}
+		if (go.transform is RectTransform)
+		{
+			// a control's label is its child text
+			Text label = go.GetComponent<Selectable>() != null ? go.GetComponentInChildren<Text>() : go.GetComponent<Text>();
+			if (byLabel ? (label != null && label.text == name) : go.name == name)
+			{
+				return go;
+			}
+		}
+		for (int i = 0; i < go.transform.childCount; i++)
+		{
+			GameObject f = _findUI(go.transform.GetChild(i).gameObject, name, byLabel);
+			if (f != null)
+			{
+				return f;
+			}
+		}
+		return null;
+	}
+
+	// what the Inspector does: a public field or property of a component on the object so named
+	static void set(string objName, string field, string value)
+	{
+		GameObject go = null;
+		foreach (GameObject r in Host.roots.ToArray())
+		{
+			go = go ?? _find(r, objName);
+		}
+		if (go == null)
+		{
+			throw new ArgumentException("no object " + objName);
+		}
+		foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>())
+		{
+			FieldInfo f = mb.GetType().GetField(field);
+			PropertyInfo p = mb.GetType().GetProperty(field);
+			Type t = f != null ? f.FieldType : (p != null && p.CanWrite ? p.PropertyType : null);
+			if (t == null)
+			{
+				continue;
+			}
+			object v = t.IsEnum ? Enum.Parse(t, value) : Convert.ChangeType(value, t, CultureInfo.InvariantCulture);
+			if (f != null)
+			{
+				f.SetValue(mb, v);
+			}
+			else
+			{
+				p.SetValue(mb, v);
+			}
+			return;
+		}
+		throw new ArgumentException("no field " + field + " on " + objName);
+	}
+
+	static GameObject _find(GameObject go, string name)
+	{
+		if (go.name == name)
+		{
+			return go;
+		}
+		for (int i = 0; i < go.transform.childCount; i++)
+		{
+			GameObject f = _find(go.transform.GetChild(i).gameObject, name);
+			if (f != null)
+			{
+				return f;
+			}
+		}
+		return null;
+	}
+}
