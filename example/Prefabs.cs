@@ -25,8 +25,8 @@ public static class Prefabs
 		new object[] { "Bench", 20006, "长椅", new[] { 601 }, 2 },
 	};
 
-	// Face sprites on hand: the player's two (by gender) and the NPC's.
-	public static readonly int[] faceIds = { 101, 201, 301 };
+	// Face sprites on hand: the prefabs' default (0), the player's two (by gender) and the NPC's.
+	public static readonly int[] faceIds = { 0, 101, 201, 301 };
 
 	public static void register()
 	{

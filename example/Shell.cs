@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
@@ -25,11 +26,11 @@ public class Shell
 
 	/// <summary>
 	/// The repo root: the folder holding src/Game.csproj, looked for upward from the current
-	/// directory and from the program's own folder.
+	/// directory, the program's own folder and the folder this file was built from.
 	/// </summary>
 	public static string root()
 	{
-		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+		foreach (string start in new[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory, _sourceDir() })
 		{
 			for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
 			{
@@ -40,6 +41,11 @@ public class Shell
 			}
 		}
 		throw new DirectoryNotFoundException("src/Game.csproj not found above " + Directory.GetCurrentDirectory());
+	}
+
+	static string _sourceDir([CallerFilePath] string file = "")
+	{
+		return Path.GetDirectoryName(file);
 	}
 
 	// mode: game or maker; arg: the maker's scene layout (default the home)
@@ -75,7 +81,7 @@ public class Shell
 	public string exec(string line)
 	{
 		string[] a = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-		if (a.Length == 0 || a[0].StartsWith("#"))
+		if (a.Length == 0)
 		{
 			return string.Empty;
 		}

@@ -10,18 +10,13 @@ public class AudioPlayer : MonoBehaviour
 {
     public AudioClip[] clips;
 
+    // Distance falloff set by the owner each frame, 0..1.
+    public float volumeRate = 1f;
+
     private AudioSource m_source;
     private int m_index = -1;
-    private float m_volumeRate = 1f;
     private float m_fadeTime;
     private float m_fadeTimer;
-
-    // Distance falloff set by the owner, 0..1.
-    public float volumeRate
-    {
-        get { return m_volumeRate; }
-        set { m_volumeRate = value; _updateVolume(); }
-    }
 
     private AudioSource source
     {
@@ -70,13 +65,13 @@ public class AudioPlayer : MonoBehaviour
         if (m_fadeTimer < m_fadeTime)
         {
             m_fadeTimer += Time.deltaTime;
-            _updateVolume();
         }
+        _updateVolume();
     }
 
     private void _updateVolume()
     {
         float fade = m_fadeTime > 0 ? Mathf.Clamp01(m_fadeTimer / m_fadeTime) : 1f;
-        source.volume = fade * m_volumeRate;
+        source.volume = fade * volumeRate;
     }
 }

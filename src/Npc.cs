@@ -181,7 +181,10 @@ public class Npc : Character
         else
         {
             //for some case , action in motion is invalid now.
-            if (!m_onAction && currentIdx != -1)
+            // Only in the row's own scene: on the way to another scene's gateway the row's action
+            // is not in this scene's list.
+            if (!m_onAction && currentIdx != -1
+                && m_motionList[currentIdx].SceneId == GameWorldManager.instance.sceneManager.currentScene.sceneID)
             {
                 Action act = _filtrateEnabledAct(m_motionList[currentIdx].ActionId);
                 if (act != null)
