@@ -147,7 +147,7 @@ public static class Layouts
 		// 开始界面
 		GameStartupStage startupStage = Prefabs.obj("GameStartupStage", go.transform, typeof(RectTransform), typeof(GameStartupStage)).GetComponent<GameStartupStage>();
 		Prefabs.text("Title", startupStage.transform, "三岁到六岁");
-		Prefabs.button("NewGame", startupStage.transform, "新游戏", startupStage.onNewGameClicked);
+		Prefabs.button("New Game", startupStage.transform, "新游戏", startupStage.onNewGameClicked);
 		startupStage.uiContinue = Prefabs.button("Continue", startupStage.transform, "继续", startupStage.onContinueClicked).image;
 
 		// 游戏界面

@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// dotnet run --project example -- game|maker [scene layout]: runs the program, reading host
+/// dotnet run --project example -- game|editor|maker [scene layout]: runs the program, reading host
 /// lines from standard input; each line is echoed with what it prints.
 /// </summary>
 public static class Program

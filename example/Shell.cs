@@ -48,13 +48,14 @@ public class Shell
 		return Path.GetDirectoryName(file);
 	}
 
-	// mode: game or maker; arg: the maker's scene layout (default the home)
+	// mode: game, editor or maker; arg: the maker's scene layout (default the home)
 	public string run(string mode, string arg = null)
 	{
 		Host.Reset();
 		// statics a fresh Unity process starts without (tests run several programs in one)
 		PrefabFactory.instance.releaseAssets();
 		Map.instance.clear();
+		s_hovered = null;
 
 		Application.dataPath = Path.Combine(root(), "src");
 		Application.streamingAssetsPath = streamingAssetsPath ?? Application.dataPath + "/StreamingAssets";
@@ -70,6 +71,9 @@ public class Shell
 				break;
 			case "game":
 				Host.LoadScene(() => Layouts.mainGame());
+				break;
+			case "editor":
+				Host.LoadScene(() => EditorLayout.sceneEditor());
 				break;
 			default:
 				return "unknown mode: " + mode + "\n";
@@ -97,6 +101,8 @@ public class Shell
 
 	string _exec(string[] a, string line)
 	{
+		// click, hold and release name the element with the rest of the line ("New Game").
+		string rest = line.Trim().Substring(a[0].Length).Trim();
 		switch (a[0])
 		{
 			case "wait":
@@ -111,7 +117,7 @@ public class Shell
 				break;
 			case "click":
 				{
-					GameObject go = findUI(a[1]);
+					GameObject go = findUI(rest);
 					pointer(Input.mousePosition, go);
 					Input.SetMouseButton(0, true);
 					send(go, true);
@@ -129,7 +135,7 @@ public class Shell
 				break;
 			case "hold":
 				{
-					GameObject go = findUI(a[1]);
+					GameObject go = findUI(rest);
 					pointer(Input.mousePosition, go);
 					Input.SetMouseButton(0, true);
 					send(go, true);
@@ -138,7 +144,7 @@ public class Shell
 				break;
 			case "release":
 				{
-					GameObject go = findUI(a[1]);
+					GameObject go = findUI(rest);
 					Input.SetMouseButton(0, false);
 					send(go, false);
 					steps(1);
@@ -168,7 +174,7 @@ public class Shell
 					steps(1);
 					for (int i = 1; i <= 10; i++)
 					{
-						Input.SetMousePosition(p1 + (p2 - p1) * (i / 10f));
+						pointer(p1 + (p2 - p1) * (i / 10f), null);
 						steps(1);
 					}
 					Input.SetMouseButton(0, false);
@@ -218,6 +224,68 @@ public class Shell
 		{
 			EventSystem.current.pointerTarget = target;
 		}
+		hover(screenPos);
+	}
+
+	// The UI object with pointer enter/exit handlers that the pointer is over (a UI element's
+	// position is its screen point, its rect around it): when that changes, exit goes to the old
+	// one and enter to the new, as the event system sends them.
+	static GameObject s_hovered;
+
+	static void hover(Vector3 screenPos)
+	{
+		GameObject over = null;
+		foreach (GameObject r in Host.roots.ToArray())
+		{
+			over = over ?? _hoverable(r, screenPos);
+		}
+		if (over == s_hovered)
+		{
+			return;
+		}
+		PointerEventData data = new PointerEventData(EventSystem.current);
+		if (s_hovered != null)
+		{
+			foreach (IPointerExitHandler h in s_hovered.GetComponents<IPointerExitHandler>())
+			{
+				h.OnPointerExit(data);
+			}
+		}
+		s_hovered = over;
+		if (over != null)
+		{
+			foreach (IPointerEnterHandler h in over.GetComponents<IPointerEnterHandler>())
+			{
+				h.OnPointerEnter(data);
+			}
+		}
+	}
+
+	static GameObject _hoverable(GameObject go, Vector3 p)
+	{
+		if (!go.activeInHierarchy)
+		{
+			return null;
+		}
+		RectTransform rt = go.transform as RectTransform;
+		if (rt != null && go.GetComponent<IPointerEnterHandler>() != null)
+		{
+			Rect r = rt.rect;
+			Vector3 c = rt.position;
+			if (p.x >= c.x + r.x && p.x <= c.x + r.x + r.width && p.y >= c.y + r.y && p.y <= c.y + r.y + r.height)
+			{
+				return go;
+			}
+		}
+		for (int i = 0; i < go.transform.childCount; i++)
+		{
+			GameObject f = _hoverable(go.transform.GetChild(i).gameObject, p);
+			if (f != null)
+			{
+				return f;
+			}
+		}
+		return null;
 	}
 
 	// pointer down or up to the UI object's handlers, as the event system sends them

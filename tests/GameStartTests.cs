@@ -28,10 +28,10 @@ public class GameStartTests : IDisposable
         Shell shell = new Shell();
         shell.run("game");
         string menu = shell.exec("screen");
-        Assert.Contains("button NewGame", menu);
+        Assert.Contains("button New Game", menu);
         Assert.DoesNotContain("button Continue", menu);
 
-        shell.exec("click NewGame");
+        shell.exec("click New Game");
         GameWorldManager world = GameWorldManager.instance;
         Assert.Equal(1001, world.sceneManager.currentScene.sceneID);
         Assert.Equal("(11.0, 0.0)", ((Vector2)world.player.transform.position).ToString());

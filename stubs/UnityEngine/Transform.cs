@@ -42,6 +42,8 @@ namespace UnityEngine
 		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
+			// the same parent again changes nothing (the sibling order stays)
+			if (p == m_parent) return;
 			Vector3 wp = position;
 			Quaternion wr = rotation;
 			var go = gameObject;
