@@ -26,7 +26,10 @@ public static class EditorLayout
 		{
 			layout(sm);
 		}
-		Prefabs.character<Player>("Player", go.transform, true);
+		// the player prefab's instance, as the maker makes it
+		GameObject player = Object.Instantiate(Resources.Load<GameObject>("Prefabs/Character/Player"));
+		player.name = "Player";
+		player.transform.SetParent(go.transform, false);
 
 		// 编辑
 		SceneEditStageEx s = Prefabs.obj("SceneEditStageEx", go.transform, typeof(RectTransform), typeof(SceneEditStageEx)).GetComponent<SceneEditStageEx>();

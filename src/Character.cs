@@ -178,6 +178,8 @@ public class Character : Part {
 		uiCharmUp.gameObject.SetActive(false);
 		m_upUITimer = 0;
 		m_speakTimer = 0;
+		// With the timer at 0 _updateSpeek never closes the bubble, so it closes here.
+		uiSpeakFrame.gameObject.SetActive(false);
 		m_targetAct = null;
 		m_waitAnim = null;
 		m_wordList.Clear ();

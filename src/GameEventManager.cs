@@ -52,7 +52,8 @@ public class GameEventManager
             new { con = tbl.EndCon3, judge = tbl.JudgeText3, text = tbl.EndText3, func = tbl.FunctionText3, effect = tbl.EndEffect3, react = tbl.EndReAction3 },
         };
         var passed = System.Array.FindAll(ends, e => !string.IsNullOrEmpty(e.text) && player.CheckCondition(e.con, 1));
-        var texts = new List<string> { tbl.MainText };
+        // 事件名 (chosen) goes first, as its own page.
+        var texts = new List<string> { tbl.Name, tbl.MainText };
         if (passed.Length > 0)
         {
             bool random = Func.IsSomeValueInMask(tbl.Flag, (int)TBL_Event.FlagMask.RandomConditionTrueResult);

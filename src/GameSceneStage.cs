@@ -961,8 +961,9 @@ public class GameSceneStage : StageManager.Stage
     //保存按钮
     public void onSaveButtonClicked()
     {
-        // Saving goes through the stage change: _onLeave resets the scene and world state before
-        // the startup stage takes over.
+        // Saves before the stage change, as exit() does: _onLeave resets the scene (currentScene is
+        // gone after it), and nothing else saves a console buff or the clock since the last action.
+        m_mainGame.xml_saveGameData();
         m_mainGame.changeStage("GameStartupStage");
         Debug.Log("Save GameData Ok.");
     }

@@ -545,8 +545,8 @@ public class Player : Character
         float ReviseMin, ReviseMax;
         Func.SplitNumToMinAndMax(ReviseMinMax, out ReviseMin, out ReviseMax);
         // The bound only applies to movement toward it. A drop that crosses the minimum stops
-        // exactly at the minimum. A value already below the minimum is not lowered further. A
-        // value of 0 means no bound on that side.
+        // exactly at the minimum. A value already at or below the minimum is not lowered further
+        // (the same at the maximum). A value of 0 means no bound on that side.
         if (ReviseMin != 0 && FinalValue < NowValue)
         {
             if (FinalValue <= ReviseMin && NowValue > ReviseMin)
@@ -556,7 +556,7 @@ public class Player : Character
                 AdjustValue = ReviseMin - NowValue;
                 FinalValue = ReviseMin;
             }
-            else if (NowValue < ReviseMin)
+            else if (NowValue <= ReviseMin)
             {
                 AdjustValue = 0;
                 FinalValue = NowValue;
@@ -569,7 +569,7 @@ public class Player : Character
                 AdjustValue = ReviseMax - NowValue;
                 FinalValue = ReviseMax;
             }
-            else if (NowValue > ReviseMax)
+            else if (NowValue >= ReviseMax)
             {
                 AdjustValue = 0;
                 FinalValue = NowValue;
