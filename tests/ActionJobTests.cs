@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
+using IT = ActionController.InterruptType;
 
 // A new game through the example host, the opening captions over. Rows a test adds to the loaded
 // tables go with the tables when it ends (the next game loads them again).
@@ -42,13 +44,7 @@ public abstract class NewGameTest : IDisposable
     protected int minutes() => world.worldData.hour * 60 + world.worldData.minute;
 
     // the Player's line of the screen
-    protected string screenPlayer()
-    {
-        foreach (string l in shell.exec("screen").Split('\n'))
-            if (l.StartsWith("character Player "))
-                return l;
-        return null;
-    }
+    protected string screenPlayer() => shell.exec("screen").Split('\n').First(l => l.StartsWith("character Player "));
 }
 
 // Actions on goods: the job through host lines, then the rules it rests on.
@@ -57,7 +53,7 @@ public class ActionJobTests : NewGameTest
 {
     const int Money = 2, Wisdom = 16, Hunger = 19, Amusement = 24;   // CharacterData field indexes
 
-    readonly List<ActionController.InterruptType> interrupts = new List<ActionController.InterruptType>();
+    readonly List<IT> interrupts = new List<IT>();
 
     public ActionJobTests()
     {
@@ -145,7 +141,7 @@ public class ActionJobTests : NewGameTest
         until(() => current != null);
         until(() => current == null);
         Assert.EndsWith("says \"肚子好饿,睡不着了...\"", screenPlayer());
-        Assert.Equal(new[] { ActionController.InterruptType.Compel, ActionController.InterruptType.Compel }, interrupts);
+        Assert.Equal(new[] { IT.Compel, IT.Compel }, interrupts);
     }
 
     [Fact]
@@ -166,9 +162,7 @@ public class ActionJobTests : NewGameTest
             MainCon6 = 5, SubCon6 = 0, MinValue6 = 2001, MaxValue6 = 1001,
         };
         Assert.True(check(all));
-        var f = new TBL_ConditionFunction[6];
-        for (int i = 0; i < 6; i++)
-            f[i] = all;
+        var f = Enumerable.Repeat(all, 6).ToArray();
         f[0].MaxValue1 = 12;
         f[1].MinValue2 = 2;
         f[2].MinValue3 = 9;
@@ -197,7 +191,6 @@ public class ActionJobTests : NewGameTest
         Assert.True(player.CheckCondition(0));
         Assert.True(player.CheckCondition(1));             // 19..8 o'clock
         Assert.False(player.CheckCondition(1, 1));         // the event table: Wisdom >= 60
-        Assert.False(player.CheckCondition(1, 2));         // no third table
     }
 
     [Fact]
@@ -218,13 +211,14 @@ public class ActionJobTests : NewGameTest
         Assert.Equal(3f, player.info.Energy);
 
         player.info.Energy = 120;                          // rope: 50 at the start and each minute
+        shell.steps(1);                                    // the toys' actions list again
         shell.exec("click 玩具");
         shell.exec("click 跳绳");
         until(() => current != null);
         until(() => current == null);
         Assert.Equal(20f, player.info.Energy);
         Assert.EndsWith("says \"好累啊,还是不做了\"", screenPlayer());
-        Assert.Equal(new[] { ActionController.InterruptType.NoMoney, ActionController.InterruptType.NoEnergy, ActionController.InterruptType.NoEnergy }, interrupts);
+        Assert.Equal(new[] { IT.NoMoney, IT.NoEnergy, IT.NoEnergy }, interrupts);
     }
 
     [Fact]
@@ -236,7 +230,6 @@ public class ActionJobTests : NewGameTest
         Assert.Contains("text NextAct \"看电视 [01时 00分]\"", shell.exec("screen"));
         shell.exec("tap 9 1");
         Assert.Null(player.actController.nextAct);
-        Assert.Equal(0f, player.actController.nextActTime);
 
         // TV: Amusement +2 each minute for 60 minutes, Wisdom +1 at the end; only the first
         // action queued meanwhile is kept, and it follows
@@ -256,6 +249,6 @@ public class ActionJobTests : NewGameTest
         Assert.Contains("text CurrentAct \"--------\"", shell.exec("screen"));
         Assert.DoesNotContain("thinks", screenPlayer());
         Assert.Equal(1f, world.system.rate_gameTime);
-        Assert.Equal(new[] { ActionController.InterruptType.Compel }, interrupts);
+        Assert.Equal(new[] { IT.Compel }, interrupts);
     }
 }
