@@ -101,7 +101,8 @@ public static class Layouts
 			throw new ArgumentException("no such scene layout: " + sceneName);
 		}
 		GameScene gs = layout(null);
-		gs.gameObject.AddComponent<TouchEventManager>();
+		// the maker takes screen touches only (it registers no part events)
+		gs.gameObject.AddComponent<TouchEventManager>().screenTouchMode = TouchEventManager.ScreenTouchMode.FirstPriority;
 		GameSceneMaker m = gs.gameObject.AddComponent<GameSceneMaker>();
 		m.player = true;
 		return m;
