@@ -116,39 +116,30 @@ public class Shell
 				steps(1);
 				break;
 			case "click":
-				{
-					GameObject go = findUI(rest);
-					pointer(Input.mousePosition, go);
-					Input.SetMouseButton(0, true);
-					send(go, true);
-					steps(1);
-					Input.SetMouseButton(0, false);
-					send(go, false);
-					Button b = go.GetComponent<Button>();
-					if (b != null)
-					{
-						b.onClick.Invoke();
-					}
-					steps(1);
-					pointer(Input.mousePosition, null);
-				}
-				break;
 			case "hold":
-				{
-					GameObject go = findUI(rest);
-					pointer(Input.mousePosition, go);
-					Input.SetMouseButton(0, true);
-					send(go, true);
-					steps(1);
-				}
-				break;
 			case "release":
 				{
+					// click: hold, then release with the Button's onClick
 					GameObject go = findUI(rest);
-					Input.SetMouseButton(0, false);
-					send(go, false);
-					steps(1);
-					pointer(Input.mousePosition, null);
+					if (a[0] != "release")
+					{
+						pointer(Input.mousePosition, go);
+						Input.SetMouseButton(0, true);
+						send(go, true);
+						steps(1);
+					}
+					if (a[0] != "hold")
+					{
+						Input.SetMouseButton(0, false);
+						send(go, false);
+						Button b = go.GetComponent<Button>();
+						if (a[0] == "click" && b != null)
+						{
+							b.onClick.Invoke();
+						}
+						steps(1);
+						pointer(Input.mousePosition, null);
+					}
 				}
 				break;
 			case "type":
@@ -234,11 +225,7 @@ public class Shell
 
 	static void hover(Vector3 screenPos)
 	{
-		GameObject over = null;
-		foreach (GameObject r in Host.roots.ToArray())
-		{
-			over = over ?? _hoverable(r, screenPos);
-		}
+		GameObject over = first(go => _over(go, screenPos), go => !go.activeInHierarchy);
 		if (over == s_hovered)
 		{
 			return;
@@ -261,31 +248,16 @@ public class Shell
 		}
 	}
 
-	static GameObject _hoverable(GameObject go, Vector3 p)
+	static bool _over(GameObject go, Vector3 p)
 	{
-		if (!go.activeInHierarchy)
-		{
-			return null;
-		}
 		RectTransform rt = go.transform as RectTransform;
-		if (rt != null && go.GetComponent<IPointerEnterHandler>() != null)
+		if (rt == null || go.GetComponent<IPointerEnterHandler>() == null)
 		{
-			Rect r = rt.rect;
-			Vector3 c = rt.position;
-			if (p.x >= c.x + r.x && p.x <= c.x + r.x + r.width && p.y >= c.y + r.y && p.y <= c.y + r.y + r.height)
-			{
-				return go;
-			}
+			return false;
 		}
-		for (int i = 0; i < go.transform.childCount; i++)
-		{
-			GameObject f = _hoverable(go.transform.GetChild(i).gameObject, p);
-			if (f != null)
-			{
-				return f;
-			}
-		}
-		return null;
+		Rect r = rt.rect;
+		Vector3 c = rt.position;
+		return p.x >= c.x + r.x && p.x <= c.x + r.x + r.width && p.y >= c.y + r.y && p.y <= c.y + r.y + r.height;
 	}
 
 	// pointer down or up to the UI object's handlers, as the event system sends them
@@ -310,14 +282,9 @@ public class Shell
 	/// </summary>
 	public static GameObject findUI(string name)
 	{
-		GameObject found = null;
-		foreach (bool byLabel in new[] { false, true })
-		{
-			foreach (GameObject r in Host.roots.ToArray())
-			{
-				found = found ?? _findUI(r, name, byLabel);
-			}
-		}
+		Func<GameObject, bool> hidden = go => !go.activeInHierarchy || go.GetComponent<Character>() != null;
+		GameObject found = first(go => go.transform is RectTransform && go.name == name, hidden)
+			?? first(go => go.transform is RectTransform && _label(go) == name, hidden);
 		if (found == null)
 		{
 			throw new ArgumentException("no visible UI element " + name);
@@ -325,40 +292,17 @@ public class Shell
 		return found;
 	}
 
-	static GameObject _findUI(GameObject go, string name, bool byLabel)
+	// a control's label is its child text
+	static string _label(GameObject go)
 	{
-		if (!go.activeInHierarchy || go.GetComponent<Character>() != null)
-		{
-			return null;
-		}
-		if (go.transform is RectTransform)
-		{
-			// a control's label is its child text
-			Text label = go.GetComponent<Selectable>() != null ? go.GetComponentInChildren<Text>() : go.GetComponent<Text>();
-			if (byLabel ? (label != null && label.text == name) : go.name == name)
-			{
-				return go;
-			}
-		}
-		for (int i = 0; i < go.transform.childCount; i++)
-		{
-			GameObject f = _findUI(go.transform.GetChild(i).gameObject, name, byLabel);
-			if (f != null)
-			{
-				return f;
-			}
-		}
-		return null;
+		Text label = go.GetComponent<Selectable>() != null ? go.GetComponentInChildren<Text>() : go.GetComponent<Text>();
+		return label != null ? label.text : null;
 	}
 
 	// what the Inspector does: a public field or property of a component on the object so named
 	static void set(string objName, string field, string value)
 	{
-		GameObject go = null;
-		foreach (GameObject r in Host.roots.ToArray())
-		{
-			go = go ?? _find(r, objName);
-		}
+		GameObject go = first(g => g.name == objName, g => false);
 		if (go == null)
 		{
 			throw new ArgumentException("no object " + objName);
@@ -386,15 +330,34 @@ public class Shell
 		throw new ArgumentException("no field " + field + " on " + objName);
 	}
 
-	static GameObject _find(GameObject go, string name)
+	// the first object, depth first in hierarchy order, that matches; a skipped object is passed
+	// over with its children
+	static GameObject first(Func<GameObject, bool> match, Func<GameObject, bool> skip)
 	{
-		if (go.name == name)
+		foreach (GameObject r in Host.roots.ToArray())
+		{
+			GameObject f = _first(r, match, skip);
+			if (f != null)
+			{
+				return f;
+			}
+		}
+		return null;
+	}
+
+	static GameObject _first(GameObject go, Func<GameObject, bool> match, Func<GameObject, bool> skip)
+	{
+		if (skip(go))
+		{
+			return null;
+		}
+		if (match(go))
 		{
 			return go;
 		}
 		for (int i = 0; i < go.transform.childCount; i++)
 		{
-			GameObject f = _find(go.transform.GetChild(i).gameObject, name);
+			GameObject f = _first(go.transform.GetChild(i).gameObject, match, skip);
 			if (f != null)
 			{
 				return f;

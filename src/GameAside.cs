@@ -39,13 +39,10 @@ public class GameAside : MonoBehaviour
         _onAsideEndedEvent += del;
     }
 
+    // 设置文字 (before start(); a page shows its texts when it comes up)
     public void setText(int page, int slot, string text)
     {
         asideCurtainDataList[page].texts[slot] = text;
-        if (page == m_page)
-        {
-            _showPage();
-        }
     }
 
     public void start()

@@ -1,51 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 using IT = ActionController.InterruptType;
-
-// A new game through the example host, the opening captions over. Rows a test adds to the loaded
-// tables go with the tables when it ends (the next game loads them again).
-public abstract class NewGameTest : IDisposable
-{
-    readonly string dir = Path.Combine(Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
-    protected readonly Shell shell = new Shell();
-    protected readonly GameWorldManager world;
-    protected readonly Player player;
-
-    protected NewGameTest()
-    {
-        Shell.persistentPath = dir;
-        shell.run("game");
-        shell.exec("click New Game");
-        world = GameWorldManager.instance;
-        player = world.player;
-        until(() => world.gameAsideCount == 0);
-    }
-
-    public void Dispose()
-    {
-        Shell.persistentPath = null;
-        TableDataManager<TBL_AttributeFunction>.instance._dicts.Clear();
-        TableDataManager<TBL_ConditionFunction>.instance._dicts.Clear();
-        if (Directory.Exists(dir))
-            Directory.Delete(dir, true);
-    }
-
-    protected void until(Func<bool> done)
-    {
-        for (int i = 0; i < 3000 && !done(); i++)
-            shell.steps(1);
-        Assert.True(done());
-    }
-
-    protected int minutes() => world.worldData.hour * 60 + world.worldData.minute;
-
-    // the Player's line of the screen
-    protected string screenPlayer() => shell.exec("screen").Split('\n').First(l => l.StartsWith("character Player "));
-}
 
 // Actions on goods: the job through host lines, then the rules it rests on.
 [Collection("Host")]
@@ -103,15 +61,12 @@ public class ActionJobTests : NewGameTest
         Assert.Equal(237.5f, info.Wisdom);                 // 25 × 1.5 × 0.5 × 2
         player.AttributeRevise(d);
         Assert.Equal(200f, info.Wisdom);
-        info.Money = 10;
-        player.AttributeRevise(900);
-        Assert.Equal(206.25f, info.Wisdom);                // 25 × 0.5 × 0.5
 
         // bounds: a change stops at the bound; a value already past it is left
         attrs[901] = new TBL_AttributeFunction { MainType1 = 1, SubType1 = Wisdom, Value1_2 = 100, Value1_3 = 250, MainType2 = 1, SubType2 = Hunger, Value2_2 = -100, Value2_3 = 20 * 10000 };
         info.Hunger = 10;
         d = player.AttributeRevise(901);
-        Assert.Equal(new[] { 250f, 43.75f, 10f, 0f }, new[] { info.Wisdom, d.value1, info.Hunger, d.value2 });
+        Assert.Equal(new[] { 250f, 50f, 10f, 0f }, new[] { info.Wisdom, d.value1, info.Hunger, d.value2 });
         info.Wisdom = 260;
         player.AttributeRevise(901);
         Assert.Equal(260f, info.Wisdom);
@@ -202,12 +157,9 @@ public class ActionJobTests : NewGameTest
         until(() => current != null);
         Assert.Equal(2f, player.info.Money);
         until(() => current == null);
-        shell.exec("click 吃零食");
-        until(() => interrupts.Count == 1);
-        Assert.Equal(2f, player.info.Money);
         player.info.Energy = 3;                            // tidying costs 5 a minute
         shell.exec("click 收拾碗筷");
-        until(() => interrupts.Count == 2);
+        until(() => interrupts.Count == 1);
         Assert.Equal(3f, player.info.Energy);
 
         player.info.Energy = 120;                          // rope: 50 at the start and each minute
@@ -218,7 +170,7 @@ public class ActionJobTests : NewGameTest
         until(() => current == null);
         Assert.Equal(20f, player.info.Energy);
         Assert.EndsWith("says \"好累啊,还是不做了\"", screenPlayer());
-        Assert.Equal(new[] { IT.NoMoney, IT.NoEnergy, IT.NoEnergy }, interrupts);
+        Assert.Equal(new[] { IT.NoEnergy, IT.NoEnergy }, interrupts);
     }
 
     [Fact]

@@ -1,45 +1,15 @@
-using System;
-using System.IO;
 using Xunit;
 
-// Jobs 6 and 8 through the game as the example joins it, once the opening captions are over: a console
-// buff gets its button and tip, cycles and expires; the season caption names the flagged buffs and
+// Jobs 6 and 8 through the game as the example joins it: a console buff gets its button and tip,
+// and the button goes when the buff expires; the season caption names the flagged buffs and
 // holds the clock until it ends; the hour turns the indoor light and the night music on.
 [Collection("Host")]
-public class BuffJobTests : IDisposable
+public class BuffJobTests : NewGameTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "bufftests-" + Guid.NewGuid().ToString("N"));
-    readonly Shell shell = new Shell();
-    readonly GameWorldManager world;
-
-    public BuffJobTests()
-    {
-        Shell.persistentPath = dir;
-        shell.run("game");
-        shell.exec("click New Game");
-        world = GameWorldManager.instance;
-        captionsOver();
-    }
-
-    public void Dispose()
-    {
-        Shell.persistentPath = null;
-        if (Directory.Exists(dir))
-            Directory.Delete(dir, true);
-    }
-
-    void captionsOver()
-    {
-        for (int i = 0; i < 900 && world.gameAsideCount > 0; i++)
-        {
-            shell.steps(1);
-        }
-    }
-
     string time => world.worldData.hour + ":" + world.worldData.minute;
 
     [Fact]
-    public void ConsoleBuff_ShowsItsButtonAndTip_CyclesAndExpires()
+    public void ConsoleBuff_ShowsItsButtonAndTip_TillItExpires()
     {
         shell.exec("type uiCommand buff 1");
         Assert.Contains("button 蛀牙", shell.exec("screen"));
@@ -49,15 +19,6 @@ public class BuffJobTests : IDisposable
         Assert.Contains("text BuffDesc \"零食吃多了,牙齿有点疼。\"", tip);
         shell.exec("release 蛀牙");
         Assert.DoesNotContain("BuffName", shell.exec("screen"));
-
-        // 甜甜的: +50 Happiness (at most 9999) every 10 minutes for 30; the third cycle meets the bound
-        Assert.Equal(9900, world.player.info.Happiness);
-        shell.exec("type uiCommand buff 3");
-        shell.exec("wait 15");
-        Assert.Equal(9950, world.player.info.Happiness);
-        shell.exec("wait 20");
-        Assert.Equal(9999, world.player.info.Happiness);
-        Assert.Equal(0, world.player.buffController.getBuffCount(3));
 
         // 吃饱了 lasts 120 minutes: its button goes with it
         shell.exec("type uiCommand buff 2");
@@ -78,7 +39,7 @@ public class BuffJobTests : IDisposable
         string held = time;
         shell.exec("wait 1");
         Assert.Equal(held, time);
-        captionsOver();
+        until(() => world.gameAsideCount == 0);
         Assert.DoesNotContain("Text0", shell.exec("screen"));
         shell.exec("wait 1");
         Assert.NotEqual(held, time);

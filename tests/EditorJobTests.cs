@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using UnityEngine.UI;
@@ -8,31 +7,11 @@ using Xunit;
 // folder: a loaded scene's part is dragged, the map follows, the scene is saved under a new name and
 // loads back with the part where it was dropped; the recycle bin takes a part but not a character.
 [Collection("Host")]
-public class EditorJobTests : IDisposable
+public class EditorJobTests : HostTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "editortests-" + Guid.NewGuid().ToString("N"));
-    readonly Shell shell = new Shell();
-
-    public EditorJobTests()
+    public EditorJobTests() : base("Tbls", "Scenes")
     {
-        string data = Path.Combine(Shell.root(), "src", "StreamingAssets");
-        foreach (string sub in new[] { "Tbls", "Scenes" })
-        {
-            Directory.CreateDirectory(Path.Combine(dir, sub));
-            foreach (string f in Directory.GetFiles(Path.Combine(data, sub)))
-            {
-                File.Copy(f, Path.Combine(dir, sub, Path.GetFileName(f)));
-            }
-        }
-        Shell.streamingAssetsPath = dir;
-        Shell.persistentPath = dir;
         shell.run("editor");
-    }
-
-    public void Dispose()
-    {
-        Shell.streamingAssetsPath = Shell.persistentPath = null;
-        Directory.Delete(dir, true);
     }
 
     void exec(params string[] lines)

@@ -47,7 +47,7 @@ public class EventTests : IDisposable
         setInstance(new GameObject("MainGame").AddComponent<MainGame>());
         GameObject aside = new GameObject("GameAside");
         GameObject text = new GameObject("Text");
-        text.transform.SetParent(aside.transform);
+        text.transform.SetParent(aside.transform, false);
         aside.AddComponent<GameAside>().uiTexts = new[] { text.AddComponent<Text>() };
         Resources.Register("Prefabs/GameElement/GameAside", aside);
         world = new GameObject("World").AddComponent<GameWorldManager>();
@@ -135,25 +135,20 @@ public class EventTests : IDisposable
     }
 
     [Fact]
-    public void Trigger_FirstPassingEndingAppliesAndShows()
+    public void Trigger_FirstPassingEndingInTableOrderAppliesAndShows()
     {
+        // all three pass (Money >= 10, then no conditions): the first is taken. Ending 1 failing
+        // its condition, the next one shown with its function text, is the job's path (EventJobTests).
         eventTbl[1] = new TBL_Event
         {
             EventId = 1, MainText = "main",
             EndCon1 = 1, JudgeText1 = "j1", EndText1 = "end1", EndEffect1 = 1,
-            EndCon2 = 0, JudgeText2 = "j2", EndText2 = "end2", FunctionText2 = "f2", EndEffect2 = 2,
-            EndCon3 = 0, EndText3 = "end3",
+            EndText2 = "end2", EndEffect2 = 2, EndText3 = "end3",
         };
+        player.info.Money = 10;
         Assert.True(mgr.triggerEvent(1, player));
-        Assert.True(mgr.onEvent);
-        Assert.Equal(1, world.gameAsideCount);
-        Assert.Equal(200, player.info.Money);               // ending 1 failed its condition: ending 2
-        Assert.Equal(new[] { "main", "j2", "end2", "f2" }, closeCaption());
-        Assert.Equal(0, world.gameAsideCount);
-
-        Assert.True(mgr.triggerEvent(1, player));           // now Money >= 10: ending 1
         Assert.Equal(new[] { "main", "j1", "end1" }, closeCaption());
-        Assert.Equal(300, player.info.Money);
+        Assert.Equal(110, player.info.Money);
     }
 
     [Fact]

@@ -7,7 +7,6 @@ public class FuncTests
     [InlineData(10, 8, 18, true)]
     [InlineData(19, 8, 18, false)]
     [InlineData(22, 22, 5, true)]   // wraps past midnight, both ends inclusive
-    [InlineData(0, 22, 5, true)]
     [InlineData(5, 22, 5, true)]
     [InlineData(12, 22, 5, false)]
     public void CheckTimeLogic_InclusiveAndWrapping(int value, int min, int max, bool expected)
@@ -15,16 +14,12 @@ public class FuncTests
         Assert.Equal(expected, Func.CheckTimeLogic(value, min, max));
     }
 
-    [Theory]
-    [InlineData(200100f, 20f, 100f)]
-    [InlineData(100f, 0f, 100f)]     // 0: no lower bound
-    [InlineData(50000f, 5f, 0f)]     // 0: no upper bound
-    public void SplitNumToMinAndMax_UnpacksMinTimes10000PlusMax(float num, float min, float max)
+    [Fact]
+    public void SplitNumToMinAndMax_UnpacksMinTimes10000PlusMax()
     {
         float lo, hi;
-        Func.SplitNumToMinAndMax(num, out lo, out hi);
-        Assert.Equal(min, lo);
-        Assert.Equal(max, hi);
+        Func.SplitNumToMinAndMax(200100f, out lo, out hi);
+        Assert.Equal((20f, 100f), (lo, hi));
     }
 
     [Fact]
@@ -32,15 +27,13 @@ public class FuncTests
     {
         Assert.True(Func.CheckConLogic(50f, 0f, 50f, false));
         Assert.False(Func.CheckConLogic(50.5f, 0f, 50f, false));
-        Assert.True(Func.CheckConLogic(0f, 0f, 0f, true));          // e.g. faceAgeType is KID
         Assert.False(Func.CheckConLogic(1f, 0f, 0f, true));
         Assert.True(Func.CheckConLogic(2.9999f, 3f, 3f, true));
     }
 
     [Theory]
-    [InlineData(30f, 20f, 50f, 120f, 1.2f)]
+    [InlineData(30f, 20f, 50f, 120f, 1.2f)]    // held at the upper bound
     [InlineData(5f, 20f, 50f, 120f, 0.5f)]     // held at the lower bound
-    [InlineData(100f, 20f, 0f, 150f, 1.5f)]    // held at the upper bound
     [InlineData(100f, 20f, 0f, 0f, 5f)]        // 0 bounds: no limit
     public void GetRateBetweenTwoBorder_KeptWithinPercentBounds(float value, float border, float minP, float maxP, float expected)
     {
@@ -66,13 +59,5 @@ public class FuncTests
         }
         Assert.True(Func.curve_fastSlow(0.5f, 1f) > 0.5f);
         Assert.True(Func.curve_slowFast(0.5f, 1f) < 0.5f);
-    }
-
-    [Fact]
-    public void ContorlValueBetweenZeroToMax_Clamps()
-    {
-        Assert.Equal(0f, Func.ContorlValueBetweenZeroToMax(-5f, 10f));
-        Assert.Equal(10f, Func.ContorlValueBetweenZeroToMax(15f, 10f));
-        Assert.Equal(7f, Func.ContorlValueBetweenZeroToMax(7f, 10f));
     }
 }

@@ -1,31 +1,14 @@
-using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
 
 // The game as the example joins it: the menu shows without Continue, New Game opens the home with
 // the player at its gateway, and once the opening captions are over a tap walks the player.
 [Collection("Host")]
-public class GameStartTests : IDisposable
+public class GameStartTests : HostTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "gametests-" + Guid.NewGuid().ToString("N"));
-
-    public GameStartTests()
-    {
-        Shell.persistentPath = dir;
-    }
-
-    public void Dispose()
-    {
-        Shell.persistentPath = null;
-        if (Directory.Exists(dir))
-            Directory.Delete(dir, true);
-    }
-
     [Fact]
     public void NewGame_OpensTheHomeAndATapWalksThePlayer()
     {
-        Shell shell = new Shell();
         shell.run("game");
         string menu = shell.exec("screen");
         Assert.Contains("button New Game", menu);

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -8,26 +7,9 @@ using Xunit;
 // from its layout, the file loads back with the same parts, and a tap walks the player over the
 // stair to the upper floor.
 [Collection("Host")]
-public class MakerJobTests : IDisposable
+public class MakerJobTests : HostTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "makertests-" + Guid.NewGuid().ToString("N"));
-
-    public MakerJobTests()
-    {
-        Directory.CreateDirectory(Path.Combine(dir, "Tbls"));
-        foreach (string f in Directory.GetFiles(Path.Combine(Shell.root(), "src", "StreamingAssets", "Tbls")))
-        {
-            File.Copy(f, Path.Combine(dir, "Tbls", Path.GetFileName(f)));
-        }
-        Shell.streamingAssetsPath = dir;
-        Shell.persistentPath = dir;
-    }
-
-    public void Dispose()
-    {
-        Shell.streamingAssetsPath = Shell.persistentPath = null;
-        Directory.Delete(dir, true);
-    }
+    public MakerJobTests() : base("Tbls") { }
 
     static string at(Component c)
     {
@@ -43,7 +25,6 @@ public class MakerJobTests : IDisposable
     [Fact]
     public void Maker_WritesTheShippedScenesAndATapWalksOverTheStair()
     {
-        Shell shell = new Shell();
         foreach (string name in new[] { "Scene2_park", "Scene1_home_day" })
         {
             shell.run("maker", name);

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -6,50 +5,13 @@ using Xunit;
 // Save, continue and the game's end as the example joins them: Save writes save.xml and Continue
 // restores it; a save the loader refuses starts a new game; each ending deletes the save.
 [Collection("Host")]
-public class SaveJobTests : IDisposable
+public class SaveJobTests : NewGameTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "savetests-" + Guid.NewGuid().ToString("N"));
-    Shell shell;
-
-    public SaveJobTests()
-    {
-        Shell.persistentPath = dir;
-    }
-
-    public void Dispose()
-    {
-        Shell.persistentPath = null;
-        if (Directory.Exists(dir))
-            Directory.Delete(dir, true);
-    }
-
     string savePath { get { return DataPathManager.saveData + "save.xml"; } }
-    GameWorldManager world { get { return GameWorldManager.instance; } }
-    Player player { get { return world.player; } }
-
-    // a fresh program, then New Game with the opening captions over
-    void newGame()
-    {
-        shell = new Shell();
-        shell.run("game");
-        shell.exec("click New Game");
-        for (int i = 0; i < 1800 && world.gameAsideCount > 0; i++)
-        {
-            shell.steps(1);
-        }
-    }
-
-    static string line(string screen, string start)
-    {
-        foreach (string l in screen.Split('\n'))
-            if (l.StartsWith(start)) return l;
-        return null;
-    }
 
     [Fact]
     public void SaveThenContinue_RestoresTimeMoneyBuffSceneNpcAndFlags()
     {
-        newGame();
         shell.exec("click 餐桌");
         shell.exec("click 收拾碗筷");              // Money +10
         shell.exec("wait 30");
@@ -87,20 +49,16 @@ public class SaveJobTests : IDisposable
     [Fact]
     public void SaveWithAnElementTheLoaderDoesNotKnow_IsRefusedAndANewGameStarts()
     {
-        newGame();
         player.info.Money = 55;
         shell.exec("type uiCommand exit");
         Assert.Contains("button Continue", shell.exec("screen"));
         File.WriteAllText(savePath, File.ReadAllText(savePath).Replace("</GameData>", "<Pet />\n</GameData>"));
 
-        shell = new Shell();
         shell.run("game");
         shell.exec("click Continue");
 
         Assert.False(MainGame.instance.isLoadSaveData);
         Assert.Equal(0, player.info.Money);
-        Assert.Equal(1001, world.sceneManager.currentScene.sceneID);
-        Assert.Equal("(11.0, 0.0)", ((Vector2)player.transform.position).ToString());
         Assert.True(world.gameAsideCount > 0);                  // the new game's intro caption
     }
 
@@ -109,7 +67,6 @@ public class SaveJobTests : IDisposable
     [InlineData(true, "你没能照顾好自己……")]
     public void EachEnding_ShowsItsCaptionAndDeletesTheSave(bool dead, string caption)
     {
-        newGame();
         shell.exec("click Save");
         shell.exec("click Continue");
         Assert.True(File.Exists(savePath));

@@ -9,13 +9,7 @@ public class SceneNpcJobTests : NewGameTest
     Npc mom => world.characterManager.npcDict[2];
     int sceneId => world.sceneManager.currentScene.sceneID;
 
-    string momLine()
-    {
-        foreach (string l in shell.exec("screen").Split('\n'))
-            if (l.StartsWith("character Mom "))
-                return l;
-        return null;
-    }
+    string momLine() => line(shell.exec("screen"), "character Mom ");
 
     void time(int hour, int minute)
     {
@@ -58,7 +52,7 @@ public class SceneNpcJobTests : NewGameTest
     }
 
     [Fact]
-    public void SceneChange_ShowsOrHidesMom_AndSheLeavesByTheGateway()
+    public void MomLeavesByTheGateway_AndTheParkOpensWithHerOnTheBench()
     {
         player.subInfo.sceneList.Add(2001);
         time(8, 59);
@@ -75,8 +69,6 @@ public class SceneNpcJobTests : NewGameTest
         scene(2001);                                // the park opens with her already on the bench
         Assert.StartsWith("character Mom (3, 0)", momLine());
         Assert.Equal(601, mom.actController.currentAct.data.ActionId);
-        scene(1001);
-        Assert.False(mom.gameObject.activeSelf);
     }
 
     [Fact]

@@ -46,10 +46,10 @@ public class StageFlowTests
         {
             mgr = new GameObject("Manager").AddComponent<FlowManager>();
             first = new GameObject("First");
-            first.transform.SetParent(mgr.transform);
+            first.transform.SetParent(mgr.transform, false);
             first.AddComponent<FirstStage>();
             second = new GameObject("Second");
-            second.transform.SetParent(mgr.transform);
+            second.transform.SetParent(mgr.transform, false);
             second.AddComponent<SecondStage>();
         });
         Host.Step(0.1f);

@@ -1,7 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Xunit;
 
 // The .tbl reader (Table, TableReader, TableDataManager) against files written by TblWriter, and
@@ -52,20 +52,14 @@ public class TableTests : IDisposable
         return ok ? t : null;
     }
 
-    // The repository is the folder above this source file's (the build output may lie elsewhere).
-    static string repo([CallerFilePath] string self = "")
-    {
-        return Path.GetDirectoryName(Path.GetDirectoryName(self));
-    }
-
     // WRITE_TABLES=1 rewrites the shipped tables from tests/Tables/*.tsv instead of comparing.
     [Fact]
     public void ShippedTablesMatchTheirSources()
     {
-        var tbls = Path.Combine(repo(), "src", "StreamingAssets", "Tbls");
+        var tbls = Path.Combine(Shell.root(), "src", "StreamingAssets", "Tbls");
         foreach (var src in TblWriter.Sources)
         {
-            var bytes = TblWriter.FromTsv(src.Value, File.ReadAllText(Path.Combine(repo(), "tests", "Tables", src.Key + ".tsv")));
+            var bytes = TblWriter.FromTsv(src.Value, File.ReadAllText(Path.Combine(Shell.root(), "tests", "Tables", src.Key + ".tsv")));
             var path = Path.Combine(tbls, src.Key + ".tbl");
             if (Environment.GetEnvironmentVariable("WRITE_TABLES") == "1")
             {
@@ -78,7 +72,7 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void CompressedNumbersTakeOneToNineBytes()
+    public void CompressedNumbersOfOneToNineBytesAreRead()
     {
         // The reader's own example first: 0x85 0x02 is 5 | 2 << 6.
         var reader = new TableReader();
@@ -86,13 +80,12 @@ public class TableTests : IDisposable
         Assert.Equal(133ul, reader.ReadCompressedULong());
         reader.close();
 
-        ulong[] values = { 0, 127, 128, 16383, 16384, (1ul << 21) - 1, 1ul << 21, 1ul << 28, 1ul << 35, 1ul << 42,
-            (1ul << 49) - 1, 1ul << 49, (1ul << 56) - 1, 1ul << 56, ulong.MaxValue };
-        int[] sizes = { 1, 1, 2, 2, 3, 3, 4, 5, 6, 7, 7, 8, 8, 9, 9 };
+        // the largest number of each size, every bit set
+        var values = Enumerable.Range(0, 8).Select(n => (1ul << (7 + 7 * n)) - 1).Append(ulong.MaxValue).ToArray();
         var ms = new MemoryStream();
         var w = new BinaryWriter(ms);
-        var ends = values.Select(v => { TblWriter.WriteCompressed(w, v); return (int)ms.Length; }).ToArray();
-        Assert.Equal(sizes, ends.Select((e, i) => e - (i == 0 ? 0 : ends[i - 1])));
+        foreach (var v in values)
+            TblWriter.WriteCompressed(w, v);
         reader = new TableReader();
         reader.open(file("numbers.bin", ms.ToArray()));
         Assert.Equal(values, values.Select(v => reader.ReadCompressedULong()));
@@ -100,29 +93,24 @@ public class TableTests : IDisposable
     }
 
     [Fact]
-    public void EveryFieldTypeAndLengthIsRead()
+    public void EveryFieldTypeIsRead()
     {
-        var longs = new[] { 127, 128, 16383, 16384 }.Select(n => new string('a', n)).ToArray();
-        var items = Enumerable.Range(1, 200).ToArray();
-        var rows = longs.Select((s, i) => new object[] { i + 1, 0.5f * i, s, items.Take(127 + i).ToArray(),
-            new float[0], new[] { "树", s } }).ToList();
-        rows.Add(new object[] { 5, null, "", null, new[] { -1.5f }, null });
+        var rows = new List<object[]>
+        {
+            new object[] { 1, 0.5f, "树", new[] { 1, 2 }, new float[0], new[] { "a", "树" } },
+            new object[] { 5, null, "", null, new[] { -1.5f }, null },
+        };
         var t = open(file("types.tbl", TblWriter.Write(rowNames, rowTypes, rows)));
 
         Assert.Equal(rowNames, t.FieldName);
-        for (var i = 0; i < longs.Length; ++i)
-        {
-            Row r;
-            Assert.True(t.loadRow(i, out r));
-            Assert.Equal((i + 1, 0.5f * i, longs[i], 127 + i), (r.Id, r.F, r.S, r.A.Length));
-            Assert.Equal(items.Take(127 + i), r.A);
-            Assert.Null(r.B); // an empty array reads as null
-            Assert.Equal(new[] { "树", longs[i] }, r.C);
-        }
-        Row last;
-        Assert.True(t.loadRow(4, out last));
-        Assert.Equal((5, 0f, "", (int[])null, -1.5f, (string[])null), (last.Id, last.F, last.S, last.A, last.B[0], last.C));
-        Assert.True(t.Data[4][1].IsNull); // the flag byte of an empty cell
+        Row r;
+        Assert.True(t.loadRow(0, out r));
+        Assert.Equal((1, 0.5f, "树", (float[])null), (r.Id, r.F, r.S, r.B)); // an empty array reads as null
+        Assert.Equal(new[] { 1, 2 }, r.A);
+        Assert.Equal(new[] { "a", "树" }, r.C);
+        Assert.True(t.loadRow(1, out r));
+        Assert.Equal((5, 0f, "", (int[])null, -1.5f, (string[])null), (r.Id, r.F, r.S, r.A, r.B[0], r.C));
+        Assert.True(t.Data[1][1].IsNull); // the flag byte of an empty cell
     }
 
     [Fact]

@@ -6,19 +6,15 @@ using UnityEngine;
 
 namespace GAFInternal.Core
 {
-	public interface IGAFMovieClip
-	{
-		void play();
-		void stop();
-		void pause();
-		bool isPlaying();
-	}
+	// the type of on_start_play's argument
+	public interface IGAFMovieClip { }
 }
 
 namespace GAF.Core
 {
 	public class GAFMovieClip : MonoBehaviour, GAFInternal.Core.IGAFMovieClip
 	{
+		// host-only settings (the clip's length and wrap mode as its animation file would give them)
 		public float length = 1f;
 		public bool loop = true;
 		float m_time;

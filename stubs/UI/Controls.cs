@@ -21,11 +21,10 @@ namespace UnityEngine.UI
 
 	public class Slider : Selectable
 	{
-		[SerializeField] internal float m_MinValue, m_MaxValue = 1f, m_Value;
-		public float minValue { get { return m_MinValue; } set { m_MinValue = value; } }
+		[SerializeField] internal float m_MaxValue = 1f, m_Value;
 		public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; } }
-		// kept within min..max
-		public float value { get { return m_Value; } set { m_Value = Math.Max(m_MinValue, Math.Min(m_MaxValue, value)); } }
+		// kept within 0 (the minimum, which nothing changes)..max
+		public float value { get { return m_Value; } set { m_Value = Math.Max(0, Math.Min(m_MaxValue, value)); } }
 	}
 
 	public class Scrollbar : Selectable
@@ -50,28 +49,15 @@ namespace UnityEngine.UI
 		{
 			[SerializeField] internal string m_Text;
 			OptionData() { }
-			public OptionData(string text) { m_Text = text; }
+			internal OptionData(string text) { m_Text = text; }
 			public string text { get { return m_Text; } }
 		}
-		public class DropdownEvent : UnityEvent<int> { }
 
 		[SerializeField] internal List<OptionData> m_Options = new List<OptionData>();
 		[SerializeField] internal int m_Value;
-		internal DropdownEvent m_OnValueChanged = new DropdownEvent();
 		public List<OptionData> options { get { return m_Options; } }
-		public DropdownEvent onValueChanged { get { return m_OnValueChanged; } }
-		// kept within the options; a change fires onValueChanged
-		public int value
-		{
-			get { return m_Value; }
-			set
-			{
-				int v = Math.Max(0, Math.Min(value, m_Options.Count - 1));
-				if (v == m_Value) return;
-				m_Value = v;
-				m_OnValueChanged.Invoke(v);
-			}
-		}
+		// kept within the options (nothing listens to its change)
+		public int value { get { return m_Value; } set { m_Value = Math.Max(0, Math.Min(value, m_Options.Count - 1)); } }
 		public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
 		public void AddOptions(List<string> options) { foreach (var s in options) m_Options.Add(new OptionData(s)); }
 	}

@@ -10,8 +10,8 @@ namespace UnityEngine
 		static readonly List<Camera> s_all = new List<Camera>();
 		public Camera() { s_all.Add(this); }
 
+		// Unity's default size; nothing changes it
 		[SerializeField] internal float m_orthographicSize = 5f;
-		public float orthographicSize { get { return m_orthographicSize; } set { m_orthographicSize = value; } }
 
 		// the first enabled camera on an active scene object
 		public static Camera main
@@ -47,7 +47,7 @@ namespace UnityEngine
 		public Ray ScreenPointToRay(Vector3 p)
 		{
 			p.z = 0;
-			return new Ray(ScreenToWorldPoint(p), new Vector3(0, 0, 1));
+			return new Ray(ScreenToWorldPoint(p));
 		}
 	}
 
@@ -60,8 +60,9 @@ namespace UnityEngine
 
 	public struct Ray
 	{
-		public Vector3 origin, direction;
-		public Ray(Vector3 origin, Vector3 direction) { this.origin = origin; this.direction = direction; }
+		// along +z from its origin
+		internal Vector3 origin;
+		internal Ray(Vector3 origin) { this.origin = origin; }
 	}
 
 	public class Collider2D : Behaviour
@@ -98,7 +99,7 @@ namespace UnityEngine
 
 	public struct RaycastHit2D
 	{
-		public Collider2D collider { get; internal set; }
+		internal Collider2D collider;
 		public Transform transform { get { return collider != null ? collider.transform : null; } }
 	}
 

@@ -61,7 +61,7 @@ namespace UnityEngine
 		}
 
 		public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
-		public Component AddComponent(Type type)
+		internal Component AddComponent(Type type)
 		{
 			foreach (RequireComponent rc in type.GetCustomAttributes(typeof(RequireComponent), true))
 				if (GetComponent(rc.m_Type0) == null)
@@ -102,7 +102,7 @@ namespace UnityEngine
 		}
 
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
-		public Component GetComponent(Type type)
+		internal Component GetComponent(Type type)
 		{
 			foreach (var c in m_components)
 				if (type.IsInstanceOfType(c) && !c.m_destroyed) return c;
@@ -117,7 +117,7 @@ namespace UnityEngine
 
 		// Depth first from this object; without includeInactive only objects active in hierarchy count.
 		public T GetComponentInChildren<T>(bool includeInactive = false) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component GetComponentInChildren(Type type, bool includeInactive = false)
+		internal Component GetComponentInChildren(Type type, bool includeInactive = false)
 		{
 			if (!includeInactive && !activeInHierarchy) return null;
 			var c = GetComponent(type);
@@ -129,7 +129,7 @@ namespace UnityEngine
 			}
 			return null;
 		}
-		public T[] GetComponentsInChildren<T>(bool includeInactive = false)
+		internal T[] GetComponentsInChildren<T>(bool includeInactive = false)
 		{
 			var l = new List<T>();
 			collect(l, includeInactive);

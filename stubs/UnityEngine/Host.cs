@@ -61,7 +61,6 @@ namespace UnityEngine
 			Time.deltaTime = deltaTime;
 			Time.time += deltaTime;
 			Time.realtimeSinceStartup += deltaTime;
-			Time.frameCount++;
 			var snap = s_behaviours.ToArray();
 			foreach (var mb in snap)
 				if (!mb.m_destroyed && mb.m_awoken && !mb.m_started && mb.isActiveAndEnabled)
@@ -99,7 +98,6 @@ namespace UnityEngine
 			assetMode = false;
 			s_loading = false;
 			Time.deltaTime = Time.time = Time.realtimeSinceStartup = 0;
-			Time.frameCount = 0;
 			Input.Reset();
 			Debug.logger.logEnabled = true;
 			EventSystems.EventSystem.current = null;

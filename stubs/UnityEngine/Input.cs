@@ -34,7 +34,7 @@ namespace UnityEngine
 			EndFrame();
 			for (int i = 0; i < 3; i++) s_button[i] = false;
 			s_keys.Clear();
-			mousePosition = Vector3.zero;
+			mousePosition = new Vector3();
 		}
 	}
 

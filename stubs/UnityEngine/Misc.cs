@@ -22,7 +22,6 @@ namespace UnityEngine
 	{
 		public static float deltaTime { get; internal set; }
 		public static float time { get; internal set; }
-		public static int frameCount { get; internal set; }
 		// advanced by Host.Step with the frame time, so runs are repeatable
 		public static float realtimeSinceStartup { get; internal set; }
 	}

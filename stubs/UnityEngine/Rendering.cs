@@ -19,6 +19,7 @@ namespace UnityEngine
 
 	public class Material : Object
 	{
+		// host-only: a material known by its name (the host registers "LightSprite")
 		public Material(string name) { m_name = name; }
 		Material() { }
 	}
@@ -35,7 +36,6 @@ namespace UnityEngine
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
-		public Color color = Color.white;
 	}
 
 	public class Light : Behaviour
@@ -46,7 +46,6 @@ namespace UnityEngine
 	public class AudioClip : Object
 	{
 		internal float m_length;
-		public float length { get { return m_length; } }
 		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
 		{
 			return new AudioClip { m_name = name, m_length = (float)lengthSamples / frequency };
@@ -64,7 +63,7 @@ namespace UnityEngine
 		public void Stop() { m_startTime = -1; }
 		public bool isPlaying
 		{
-			get { return m_startTime >= 0 && clip != null && (loop || Time.time - m_startTime < clip.length); }
+			get { return m_startTime >= 0 && clip != null && (loop || Time.time - m_startTime < clip.m_length); }
 		}
 	}
 }

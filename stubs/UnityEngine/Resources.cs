@@ -28,7 +28,7 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
-		public static Object Load(string path, Type type)
+		internal static Object Load(string path, Type type)
 		{
 			foreach (var a in s_assets)
 				if (a.Key == path)

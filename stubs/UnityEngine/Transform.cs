@@ -21,8 +21,8 @@ namespace UnityEngine
 		}
 		public Quaternion rotation
 		{
-			get { return m_parent == null ? m_localRotation : m_parent.rotation * m_localRotation; }
-			set { m_localRotation = m_parent == null ? value : inverse(m_parent.rotation) * value; }
+			get { return m_parent == null ? m_localRotation : Quaternion.mul(m_parent.rotation, m_localRotation); }
+			set { m_localRotation = m_parent == null ? value : Quaternion.mul(inverse(m_parent.rotation), value); }
 		}
 		static Quaternion inverse(Quaternion q) { return new Quaternion(-q.x, -q.y, -q.z, q.w); }
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } }
@@ -39,7 +39,6 @@ namespace UnityEngine
 		}
 
 		public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
-		public void SetParent(Transform p) { SetParent(p, true); }
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			// the same parent again changes nothing (the sibling order stays)
