@@ -89,10 +89,6 @@ public class CharacterOntimeUpdater
             row.ChanceEvent1, row.ChanceEvent2, row.ChanceEvent3, row.ChanceEvent4, row.ChanceEvent5,
             row.CertainEvent1, row.CertainEvent2, row.CertainEvent3, row.CertainEvent4, row.CertainEvent5
         };
-        if (Func.RemoveAllZeroFormIntList(new List<int>(events)).Count == 0)
-        {
-            return;
-        }
         GameEventManager eventManager = GameWorldManager.instance.eventManager;
         List<int> eventLists = new List<int>();
         bool chancePass = Func.ChancePass(row.EventChance, 100);

@@ -4,23 +4,15 @@ using System.Collections.Generic;
 /// <summary>
 /// 路径显示
 /// Shows the Map's segments while visible and active (GameSceneMaker sets visible, the editor turns the
-/// object on and off). Drawing here is keeping the segments shown this frame in lines, a read-only list
-/// the host prints as the visible path lines; it is empty while not visible.
+/// object on and off). Drawing here is handing the map's current segments to the host, which prints
+/// them as the visible path lines; empty while not visible.
 /// </summary>
 public class PathsViewer : MonoBehaviour
 {
     public bool visible = true;
 
-    private List<Vector2[]> m_lines = new List<Vector2[]>();
-
-    public IReadOnlyList<Vector2[]> lines
+    public List<Vector2[]> lines
     {
-        get { return m_lines; }
-    }
-
-    private void Update()
-    {
-        // Re-read each frame: the editor's map follows dragged parts.
-        m_lines = visible ? Map.instance.segments : new List<Vector2[]>();
+        get { return visible ? Map.instance.segments : new List<Vector2[]>(); }
     }
 }
