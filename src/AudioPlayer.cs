@@ -32,7 +32,7 @@ public class AudioPlayer : MonoBehaviour
 
     /// <summary>
     /// False when there is no clip at index. The clip at index, if still playing, is left playing,
-    /// so callers may ask every frame. fadeTime: chosen as the fade-in time of a newly started clip.
+    /// so callers may ask every frame. fadeTime: the fade-in time of a newly started clip.
     /// </summary>
     public bool playAudio(int index, bool loop, float fadeTime)
     {

@@ -7,7 +7,7 @@ using UnityEngine;
 /// 增益管理: the player's buffs. Adding a stack applies Effect1..3 through Player.AttributeRevise and
 /// keeps what they changed; removing the stack undoes it with AttributeRevise(AttributeData).
 /// Every change of the buff list or of a stack count calls Player.onBuffUpdate.
-/// Time type codes of TotalTimeType, CycleTimeType and RemoveTimeType (chosen here, one per hook
+/// Time type codes of TotalTimeType, CycleTimeType and RemoveTimeType (one per hook
 /// the player calls): 0 = game seconds (update), 1 = minutes, 2 = days, 3 = years.
 /// TotalTime 0 never expires, CycleTime 0 never cycles, RemoveCondition 0 is never checked.
 /// </summary>

@@ -12,7 +12,7 @@ using System.Collections.Generic;
 /// its own Awake, before this one's.
 /// Face sprites are loaded from Resources at
 /// DataPathManager.resPrefabLoadPath + "Sprites/Face/" + faceId + "_" + faceAgeType + "_" + FaceType,
-/// e.g. "Prefabs/Sprites/Face/101_0_Front" (chosen, beside the think images in Sprites/Think/).
+/// e.g. "Prefabs/Sprites/Face/101_0_Front", beside the think images in Sprites/Think/.
 /// </summary>
 public class CharacterAnimator : MonoBehaviour
 {
@@ -21,7 +21,7 @@ public class CharacterAnimator : MonoBehaviour
 
     public enum State { Idle_Front, Idle_Back, Run, Sit_Front, Sitting_Front, Sit_Back, Sitting_Back, Sleep, Sleeping }
 
-    // Chosen: Idle_Front is standing, Run is walking; every other state is an action pose (Idle_Back
+    // Idle_Front is standing, Run is walking; every other state is an action pose (Idle_Back
     // is the pose a character takes at goods, see Character.act), during which Player.move ignores
     // clicks.
     public enum StateType { Idle, Move, Act }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 /// <summary>
 /// 定时规则: runs the HumanRealTimeUpdater rows for the player. A row whose ConId passes gives
 /// BuffId x BuffCount, applies Effect and raises its events the way an action's half-way events
-/// are raised. CheckFrequency codes (chosen as suggested): 0 = every game-time update,
+/// are raised. CheckFrequency codes: 0 = every game-time update,
 /// 1 = minute, 2 = hour, 3 = day, 4 = season, 5 = year; a call that crosses several units runs
 /// the rows once per unit.
 /// </summary>

@@ -3,7 +3,7 @@ using System.IO;
 
 /// <summary>
 /// 数据路径管理 (folders end with '/')
-/// Chosen: tables and scenes under streamingAssetsPath, saves under persistentDataPath, prefab
+/// Tables and scenes are under streamingAssetsPath, saves under persistentDataPath, prefab
 /// folders under dataPath/Resources/Prefabs/, Resources prefix "Prefabs/".
 /// </summary>
 public static class DataPathManager

@@ -18,14 +18,14 @@ public static class Func
         return Random.Range(0, total) < chance;
     }
 
-    // 随机非零数: the personality axes only use the sign; chosen range -100..-1 and 1..100
+    // 随机非零数: the personality axes only use the sign; the range is -100..-1 and 1..100
     public static float RandomNumberExclusiveZero()
     {
         int n = Random.Range(1, 101);
         return Random.Range(0, 2) == 0 ? -n : n;
     }
 
-    // 随机天赋: chosen as a percent around 100 (50..150), so a table that relates an effect to it
+    // 随机天赋: a percent around 100 (50..150), so a table that relates an effect to it
     // with border 100 scales the effect by 0.5..1.5
     public static float RandomAptitude()
     {
@@ -53,7 +53,7 @@ public static class Func
     }
 
     /// <summary>
-    /// 条件判定: min <= value <= max, both ends inclusive (chosen: a bound of 0 is a real bound
+    /// 条件判定: min <= value <= max, both ends inclusive (a bound of 0 is a real bound
     /// here, so "faceAgeType is 0" is min 0 max 0). isInt: the value is an id or a count, so value
     /// and bounds are compared as whole numbers.
     /// </summary>
@@ -80,7 +80,7 @@ public static class Func
     }
 
     /// <summary>
-    /// 一个表格数值拆成上下限: chosen packing num = min * 10000 + max (both 0..9999, whole
+    /// 一个表格数值拆成上下限: packed as num = min * 10000 + max (both 0..9999, whole
     /// numbers); 0 means no bound on that side. e.g. 200100 gives min 20, max 100.
     /// </summary>
     public static void SplitNumToMinAndMax(float num, out float min, out float max)

@@ -43,7 +43,7 @@ public class GameEventManager
         player.flagData.eventCount[eventId] = count + 1;
 
         // 结局: 条件满足的结局中, 按声明顺序取第一个, 或 Flag 的 RandomConditionTrueResult 位时随机取一个.
-        // Chosen: a slot with no EndText is no ending (an EndCon of 0 passes always, so unused slots
+        // A slot with no EndText is no ending (an EndCon of 0 passes always, so unused slots
         // would pass). The ending's effect and reaction apply at once; the caption follows.
         var ends = new[]
         {
@@ -52,7 +52,7 @@ public class GameEventManager
             new { con = tbl.EndCon3, judge = tbl.JudgeText3, text = tbl.EndText3, func = tbl.FunctionText3, effect = tbl.EndEffect3, react = tbl.EndReAction3 },
         };
         var passed = System.Array.FindAll(ends, e => !string.IsNullOrEmpty(e.text) && player.CheckCondition(e.con, 1));
-        // 事件名 (chosen) goes first, as its own page.
+        // 事件名 goes first, as its own page.
         var texts = new List<string> { tbl.Name, tbl.MainText };
         if (passed.Length > 0)
         {
@@ -62,7 +62,7 @@ public class GameEventManager
             player.reaction(end.react);
             texts.AddRange(new[] { end.judge, end.text, end.func });
         }
-        // 字幕 (chosen): 每段文字一页 (slot 0), 空的不显示, so a caption prefab with a single Text is enough.
+        // 字幕: 每段文字一页 (slot 0), 空的不显示, so a caption prefab with a single Text is enough.
         var pages = new List<GameAside.AsideCurtainData>();
         foreach (string t in texts)
         {
@@ -133,7 +133,7 @@ public class GameEventManager
     }
 
     /// <summary>
-    /// 按权重 Proportion 抽取一个事件. Chosen, after TBL_Event's comments: Proportion only counts for
+    /// 按权重 Proportion 抽取一个事件. As TBL_Event's comments say, Proportion only counts for
     /// random events (Flag bit RandomTrggerEvent); a certain event among the candidates is taken first. With no weight at
     /// all the first id is taken.
     /// </summary>

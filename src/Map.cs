@@ -31,7 +31,7 @@ public class Map
 
     /// <summary>
     /// Points closer than this are one point, and a line end this close to another line touches it.
-    /// Chosen here: 0.01, the same lift Character.moveTo gives its origin.
+    /// It is 0.01, the same lift Character.moveTo gives its origin.
     /// </summary>
     private const float m_tolerance = 0.01f;
 

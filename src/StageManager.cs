@@ -6,7 +6,7 @@ using System.Collections.Generic;
 /// init runs _onInit, then inits the stages (a Stage on each direct child, in child order) and
 /// enters the first one. Only the current stage is updated, and a stage's GameObject is active
 /// only while it is current, so each stage's UI shows with it. Pause, resume and quit follow
-/// OnApplicationPause / OnApplicationQuit; release (chosen) follows OnDestroy.
+/// OnApplicationPause / OnApplicationQuit; release follows OnDestroy.
 /// </summary>
 public abstract class StageManager : MonoBehaviour
 {
