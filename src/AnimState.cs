@@ -33,9 +33,11 @@ public class AnimState : MonoBehaviour
 
     private void Awake()
     {
-        // Expects a GAFMovieClip on the same object. The clip's start is forwarded to listeners.
+        // Expects a GAFMovieClip on the same object. The clip's start and end are forwarded to
+        // listeners.
         m_gaf = GetComponent<GAFMovieClip>();
         m_gaf.on_start_play += _onStart;
+        m_gaf.on_stop_play += _onEnded;
     }
 
     public void start()
@@ -86,7 +88,7 @@ public class AnimState : MonoBehaviour
         }
     }
 
-    private void _onEnded(AnimState st)
+    private void _onEnded(GAFInternal.Core.IGAFMovieClip gaf)
     {
         if (_onEndedEvent != null)
         {

@@ -383,7 +383,9 @@ public class Character : Part {
 			scale.x *= -1;
 			transform.localScale = scale;
 		}
-		m_audioPlayer.playAudio (2, false, 0f);
+		if ( m_audioPlayer != null ){
+			m_audioPlayer.playAudio (2, false, 0f);
+		}
 		return m_animator.currentAnim;
 	}
 	public AnimState sleep(bool isRight, bool skip = false){
@@ -394,7 +396,9 @@ public class Character : Part {
 			scale.x *= -1;
 			transform.localScale = scale;
 		}
-		m_audioPlayer.playAudio (3, false, 0f);
+		if ( m_audioPlayer != null ){
+			m_audioPlayer.playAudio (3, false, 0f);
+		}
 		return m_animator.currentAnim;
 	}
 	//放空
@@ -553,6 +557,7 @@ public class Character : Part {
 		}
 	}
 	private void _onActListUpdate(Part part){
+		_onActListUpdate ();
 		if (_onActionUpdate != null) {
 			_onActionUpdate (part);
 		}

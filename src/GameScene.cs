@@ -182,6 +182,7 @@ public class GameScene : MonoBehaviour
 
     public void buildActions()
     {
+        m_actionDict.Clear();
 
         GameWorldManager manager = GameWorldManager.instance;
 

@@ -253,7 +253,7 @@ public class GameSceneStage : StageManager.Stage
             if (doMove)
             {
                 // 检测是否在游戏界面上(按钮也算)
-                if (!EventSystem.current.IsPointerOverGameObject())
+                if (!EventSystem.current.IsPointerOverGameObject(Input.touchCount > 0 ? Input.GetTouch(0).fingerId : -1))
                 {
                     // 玩家移动指令
                     m_player.actController.cancelNextAction();

@@ -75,8 +75,8 @@ public class Goods :Part
 		}
 		if (haveEmptySeat) {
 			character.act (isRight);
-			occupierList.Add (character);
             setCharacterSortingLayer (character);
+			occupierList.Add (character);
             return true;
 		}
 		return false;

@@ -341,6 +341,7 @@ public class MainGame : StageManager {
         }
         catch (Exception e) {
             Debug.LogException(e);
+            xReader.Close();
             return false;
         }
         xReader.Close();

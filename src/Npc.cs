@@ -100,7 +100,7 @@ public class Npc : Character
     public override void init()
     {
         //------------------ set data ------------------
-        m_defaultInfo = info;
+        m_defaultInfo = info.clone();
 
         //------------------ set instance ------------------ 
         m_actController = new NpcActionController(this);
@@ -208,7 +208,7 @@ public class Npc : Character
 
     protected override void _onResetInfo()
     {
-        info = m_defaultInfo;
+        info = m_defaultInfo.clone();
         m_onAction = false;
         m_lastMotionIdx = -2;
         m_reactFlag[0] = m_reactFlag[1] = m_reactFlag[2] = m_reactFlag[3] = false;

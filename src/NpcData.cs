@@ -15,4 +15,9 @@ public class NpcData
     public int homeId;
     public int schoolId;
     public int companyId;
+
+    public NpcData clone()
+    {
+        return (NpcData)MemberwiseClone();
+    }
 }

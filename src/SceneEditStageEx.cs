@@ -207,6 +207,11 @@ public class SceneEditStageEx : StageManager.Stage
     /// </summary>
     public void onLoadOkButtonClicked()
     {
+        // An empty list has nothing to load.
+        if (sceneDataListUI.options.Count == 0)
+        {
+            return;
+        }
         // Handlers are released before clearData and registered again after loading, so the new
         // set of parts gets them and the removed parts do not.
         _onLeave();

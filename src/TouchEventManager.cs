@@ -199,7 +199,7 @@ public class TouchEventManager : MonoBehaviour
         {
             // Presses on UI elements are ignored. Releases are not filtered, so a drag that
             // started in the scene still ends over UI.
-            if (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject())
+            if (EventSystem.current == null || !EventSystem.current.IsPointerOverGameObject(Input.touchCount > 0 ? Input.GetTouch(0).fingerId : -1))
                 return true;
         }
         return false;
@@ -240,9 +240,9 @@ public class TouchEventManager : MonoBehaviour
         //saving the info into an array
         RaycastHit2D[] hits = Physics2D.GetRayIntersectionAll(checkTouch, Mathf.Infinity);
 
-        // Among the overlapping parts, the one with the highest sorting layer ID wins. A part with
-        // no SpriteRenderer can never be picked.
-        int maxSortingLayerID = -1;
+        // Among the overlapping parts, the one on the highest sorting layer in render order wins.
+        // A part with no SpriteRenderer can never be picked.
+        int maxSortingLayerID = int.MinValue;
         foreach (var hit in hits)
         {
             var p = hit.transform.GetComponent<Part>();
@@ -252,7 +252,7 @@ public class TouchEventManager : MonoBehaviour
             var sp = hit.transform.GetComponent<SpriteRenderer>();
             if (sp != null)
             {
-                int sortingLayerID = sp.sortingLayerID;
+                int sortingLayerID = SortingLayer.GetLayerValueFromID(sp.sortingLayerID);
                 if (sortingLayerID > maxSortingLayerID)
                 {
                     maxSortingLayerID = sortingLayerID;

@@ -79,6 +79,31 @@ public class ActionJobTests : NewGameTest
     }
 
     [Fact]
+    public void SceneActionsBuiltAgain_AndAnActionAddedToAPartInReach()
+    {
+        GameScene scene = world.sceneManager.currentScene;
+        int count = scene.actionDict.Values.Sum(l => l.Count);
+        scene.buildActions();
+        Assert.Equal(count, scene.actionDict.Values.Sum(l => l.Count));
+
+        Part table = scene.actionDict.Keys.First(p => p.name == "DiningTable");
+        scene.actionDict[table].Add(new Action(new TBL_Action { ActionId = 299, Name = "擦桌子" }, table));
+        shell.steps(1);                                    // the stage updates the player's lists
+        Assert.Same(player.getAction(299, table), player.getAction(299));
+        Assert.NotNull(player.getAction(299));
+    }
+
+    [Fact]
+    public void OneShotAnimationEnd_ReachesItsListeners()
+    {
+        AnimState ended = null;
+        AnimState sit = player.sitDown(true, true);
+        sit.registerEvent(null, a => ended = a);
+        shell.exec("wait 1");
+        Assert.Same(sit, ended);
+    }
+
+    [Fact]
     public void BreakFlagAndBreakConditionStopTheRunningAction()
     {
         shell.exec("click 电视");

@@ -54,6 +54,23 @@ public class EditorJobTests : HostTest
     }
 
     [Fact]
+    public void Editor_LoadOkOnAnEmptyListKeepsTheScene_AndATouchTakesTheTopSortingLayer()
+    {
+        load("Scene1_home_day");
+        foreach (string f in Directory.GetFiles(Path.Combine(dir, "Scenes")))
+            File.Delete(f);
+        exec("click Load", "click LoadOK", "click LoadBack");
+
+        // the toys on a layer drawn over the background's; unique ids are not the order
+        SortingLayer.layers.Clear();
+        SortingLayer.layers.AddRange(new[] { 3, 0, -5 });
+        SceneEditor.instance.parts.Find(p => p.name == "Background").GetComponent<SpriteRenderer>().sortingLayerID = 3;
+        SceneEditor.instance.parts.Find(p => p.name == "Toys").GetComponent<SpriteRenderer>().sortingLayerID = -5;
+        exec("drag -10 0.3 -8 0.3");
+        Assert.Contains("part Toys GOODS (-8, 0)", shell.exec("screen"));
+    }
+
+    [Fact]
     public void Editor_RecycleBinRemovesAPartButNotACharacter()
     {
         load("Scene1_home_day");

@@ -86,6 +86,17 @@ public class SceneNpcJobTests : NewGameTest
     }
 
     [Fact]
+    public void NewGameAfterAYear_MomIsHerOwnAgeAgain()
+    {
+        shell.exec("type uiCommand year 1");
+        Assert.Equal(31f, mom.info.Age);
+        shell.exec("click Save");
+        shell.exec("click New Game");
+        until(() => world.gameAsideCount == 0);
+        Assert.Equal(30f, mom.info.Age);
+    }
+
+    [Fact]
     public void Reaction_OncePerScheduleRow_ConditionedSlotFirst()
     {
         shell.exec("tap -1 0");

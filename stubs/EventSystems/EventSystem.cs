@@ -12,6 +12,8 @@ namespace UnityEngine.EventSystems
 		public GameObject pointerTarget;
 		void Awake() { current = this; }
 		public bool IsPointerOverGameObject() { return pointerTarget != null && pointerTarget.activeInHierarchy; }
+		// the host has one pointer, so every pointer id is over what it is over
+		public bool IsPointerOverGameObject(int pointerId) { return IsPointerOverGameObject(); }
 	}
 
 	public interface IEventSystemHandler { }

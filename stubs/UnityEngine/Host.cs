@@ -99,6 +99,8 @@ namespace UnityEngine
 			s_loading = false;
 			Time.deltaTime = Time.time = Time.realtimeSinceStartup = 0;
 			Input.Reset();
+			SortingLayer.layers.Clear();
+			SortingLayer.layers.Add(0);
 			Debug.logger.logEnabled = true;
 			EventSystems.EventSystem.current = null;
 		}

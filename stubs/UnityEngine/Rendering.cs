@@ -1,5 +1,7 @@
-// Stands in for UnityEngine's Sprite, Texture2D, Material, Renderer, SpriteRenderer, Light,
-// AudioClip and AudioSource (no drawing or sound: state only).
+// Stands in for UnityEngine's Sprite, Texture2D, Material, Renderer, SpriteRenderer, SortingLayer,
+// Light, AudioClip and AudioSource (no drawing or sound: state only).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public class Texture2D : Object
@@ -36,6 +38,18 @@ namespace UnityEngine
 	public class SpriteRenderer : Renderer
 	{
 		public Sprite sprite;
+	}
+
+	// The project's sorting layers. layers is host-only: their unique ids in render order, Default
+	// (id 0) alone unless the host adds more.
+	public struct SortingLayer
+	{
+		public static readonly List<int> layers = new List<int> { 0 };
+		// the layer's place in render order counted from Default (0 for an unknown id)
+		public static int GetLayerValueFromID(int id)
+		{
+			return layers.Contains(id) ? layers.IndexOf(id) - layers.IndexOf(0) : 0;
+		}
 	}
 
 	public class Light : Behaviour
