@@ -15,7 +15,7 @@ public class BuffController
 {
     private Player m_player;
     private List<Buff> m_buffs = new List<Buff>();
-    private Dictionary<int, List<Buff>> m_buffClassDist = new Dictionary<int, List<Buff>>();
+    private Dictionary<int, List<Buff>> m_buffClassDict = new Dictionary<int, List<Buff>>();
 
     public BuffController(Player player)
     {
@@ -28,9 +28,9 @@ public class BuffController
     }
 
     // ClassId -> 该类的增益
-    public Dictionary<int, List<Buff>> buffClassDist
+    public Dictionary<int, List<Buff>> buffClassDict
     {
-        get { return m_buffClassDist; }
+        get { return m_buffClassDict; }
     }
 
     public int getBuffCount(int buffId)
@@ -93,7 +93,7 @@ public class BuffController
     public bool removeBuffWithClass(int classId, int level, int count)
     {
         List<Buff> lst;
-        if (!m_buffClassDist.TryGetValue(classId, out lst))
+        if (!m_buffClassDict.TryGetValue(classId, out lst))
         {
             return false;
         }
@@ -119,7 +119,7 @@ public class BuffController
     public void clear()
     {
         m_buffs.Clear();
-        m_buffClassDist.Clear();
+        m_buffClassDict.Clear();
         m_player.onBuffUpdate();
     }
 
@@ -194,9 +194,9 @@ public class BuffController
     {
         m_buffs.Add(buff);
         List<Buff> lst;
-        if (!m_buffClassDist.TryGetValue(buff.data.ClassId, out lst))
+        if (!m_buffClassDict.TryGetValue(buff.data.ClassId, out lst))
         {
-            lst = m_buffClassDist[buff.data.ClassId] = new List<Buff>();
+            lst = m_buffClassDict[buff.data.ClassId] = new List<Buff>();
         }
         lst.Add(buff);
     }
@@ -215,11 +215,11 @@ public class BuffController
         }
         if (buff.count == 0 && m_buffs.Remove(buff))
         {
-            List<Buff> lst = m_buffClassDist[buff.data.ClassId];
+            List<Buff> lst = m_buffClassDict[buff.data.ClassId];
             lst.Remove(buff);
             if (lst.Count == 0)
             {
-                m_buffClassDist.Remove(buff.data.ClassId);
+                m_buffClassDict.Remove(buff.data.ClassId);
             }
         }
         return n > 0;
@@ -269,7 +269,7 @@ public class BuffController
     public void xml_load(XmlReader xReader)
     {
         m_buffs.Clear();
-        m_buffClassDist.Clear();
+        m_buffClassDict.Clear();
         _readElement(xReader);
         int n = Convert.ToInt32(xReader.GetAttribute("num"));
         for (int i = 0; i < n; i++)

@@ -57,14 +57,14 @@ public class Character : Part {
 	public delegate void onMoveStartDelegate();
 	public delegate void onMoveStopDelegate();
 	public delegate void onActionUpdateDelegate(Part p);
-	public delegate void onActionClassUpdatDelegatee(Part p, bool isAdd);
+	public delegate void onActionClassUpdateDelegate(Part p, bool isAdd);
 	public delegate void onActionClassResetDelegate();
 	public delegate void onLeaveSceneDelegate(Character character, GameScene targetScene);
 
 	private event onMoveStopDelegate _onMoveStopEvent;
 	private event onMoveStartDelegate _onMoveStartEvent;
 	private event onActionUpdateDelegate _onActionUpdate;
-	private event onActionClassUpdatDelegatee _onActionClassUpdate;
+	private event onActionClassUpdateDelegate _onActionClassUpdate;
 	private event onActionClassResetDelegate _onActionClassReset;
 	private event onLeaveSceneDelegate _onLeaveSceneEvent;
 
@@ -108,12 +108,12 @@ public class Character : Part {
 		_onMoveStartEvent -= startEvent;
 		_onMoveStopEvent -= stopEvent;
 	}
-	public void registerActionEvent(onActionUpdateDelegate act, onActionClassUpdatDelegatee actClass, onActionClassResetDelegate reset){
+	public void registerActionEvent(onActionUpdateDelegate act, onActionClassUpdateDelegate actClass, onActionClassResetDelegate reset){
 		_onActionUpdate += act;
 		_onActionClassUpdate += actClass;
 		_onActionClassReset += reset;
 	}
-	public void releaseActionEvent(onActionUpdateDelegate act, onActionClassUpdatDelegatee actClass, onActionClassResetDelegate reset){
+	public void releaseActionEvent(onActionUpdateDelegate act, onActionClassUpdateDelegate actClass, onActionClassResetDelegate reset){
 		_onActionUpdate -= act;
 		_onActionClassUpdate -= actClass;
 		_onActionClassReset -= reset;
@@ -178,7 +178,7 @@ public class Character : Part {
 		uiCharmUp.gameObject.SetActive(false);
 		m_upUITimer = 0;
 		m_speakTimer = 0;
-		// With the timer at 0 _updateSpeek never closes the bubble, so it closes here.
+		// With the timer at 0 _updateSpeak never closes the bubble, so it closes here.
 		uiSpeakFrame.gameObject.SetActive(false);
 		m_targetAct = null;
 		m_waitAnim = null;
@@ -205,7 +205,7 @@ public class Character : Part {
 		_updateUIDirection ();
 		// Speech and the stat icon run on Time.deltaTime rather than the passed deltaTime, so they
 		// keep real time whatever scale the caller applies.
-		_updateSpeek (Time.deltaTime);
+		_updateSpeak (Time.deltaTime);
 		_updateActMovement ();
 		_onUpdate (deltaTime);
 		_updateAttributeUpUI ();
@@ -724,7 +724,7 @@ public class Character : Part {
 		}
 	}
 
-	private void _updateSpeek( float deltaTime ){
+	private void _updateSpeak( float deltaTime ){
 		if (m_speakTimer > 0) {//正在说话
 			// The timer is decremented in the condition. When it expires the next queued line
 			// shows for a full speakTime; with an empty queue the bubble closes.

@@ -27,7 +27,7 @@ public class CharacterOntimeUpdater
     public void update(float gameDeltaTime)
     {
         _run(0, 1);
-        m_player.ContorlPlayerMaxValue();
+        m_player.ControlPlayerMaxValue();
     }
 
     public void onMinuteUpdate(int addMinute)
@@ -101,7 +101,7 @@ public class CharacterOntimeUpdater
         }
 
         if (eventLists.Count > 0)
-            eventLists = Func.RemoveAllZeroFormIntList(eventLists);
+            eventLists = Func.RemoveAllZeroFromIntList(eventLists);
 
         if (eventLists.Count > 0)
             eventLists = eventManager.FilterCondition(eventLists, m_player);
@@ -113,6 +113,6 @@ public class CharacterOntimeUpdater
             eventLists = eventManager.FilterPriority(eventLists);
 
         if (eventLists.Count > 0)
-            eventManager.triggerEvent(eventManager.FliterProportion(eventLists), m_player);
+            eventManager.triggerEvent(eventManager.FilterProportion(eventLists), m_player);
     }
 }

@@ -33,7 +33,7 @@ public static class Func
     }
 
     // 去掉列表中所有的0 (returns a new list)
-    public static List<int> RemoveAllZeroFormIntList(List<int> list)
+    public static List<int> RemoveAllZeroFromIntList(List<int> list)
     {
         List<int> result = new List<int>();
         foreach (int i in list)
@@ -47,7 +47,7 @@ public static class Func
     }
 
     // 限制在 0 ~ max
-    public static float ContorlValueBetweenZeroToMax(float value, float max)
+    public static float ControlValueBetweenZeroToMax(float value, float max)
     {
         return Mathf.Clamp(value, 0, max);
     }

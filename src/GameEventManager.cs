@@ -134,16 +134,16 @@ public class GameEventManager
 
     /// <summary>
     /// 按权重 Proportion 抽取一个事件. As TBL_Event's comments say, Proportion only counts for
-    /// random events (Flag bit RandomTrggerEvent); a certain event among the candidates is taken first. With no weight at
+    /// random events (Flag bit RandomTriggerEvent); a certain event among the candidates is taken first. With no weight at
     /// all the first id is taken.
     /// </summary>
-    public int FliterProportion(List<int> list)
+    public int FilterProportion(List<int> list)
     {
         var tbls = TableDataManager<TBL_Event>.instance.tbls;
         int total = 0;
         foreach (int id in list)
         {
-            if (!Func.IsSomeValueInMask(tbls[id].Flag, (int)TBL_Event.FlagMask.RandomTrggerEvent))
+            if (!Func.IsSomeValueInMask(tbls[id].Flag, (int)TBL_Event.FlagMask.RandomTriggerEvent))
                 return id;
             total += tbls[id].Proportion;
         }

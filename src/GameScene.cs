@@ -282,7 +282,7 @@ public class GameScene : MonoBehaviour
         }
         foreach (Stair stair in m_stairs)
         {
-            map.addMainPathByLine(stair.top, stair.buttom);
+            map.addMainPathByLine(stair.top, stair.bottom);
         }
 
         foreach (Door door in m_doors)

@@ -473,7 +473,7 @@ public class GameSceneStage : StageManager.Stage
             Destroy(btnGo);
         }
 
-        foreach (List<Buff> buffLst in m_player.buffController.buffClassDist.Values)
+        foreach (List<Buff> buffLst in m_player.buffController.buffClassDict.Values)
         {
             foreach (Buff buff in buffLst)
             {
@@ -617,10 +617,10 @@ public class GameSceneStage : StageManager.Stage
             uiActTimerBar.enabled = true;
             // Remaining seconds of the running action; the bar shrinks as currentActTimeRate goes
             // toward 1.
-            float lastActtTime = m_player.actController.currentActTime - m_player.actController.currentActTimer;
+            float lastActTime = m_player.actController.currentActTime - m_player.actController.currentActTimer;
             uiCurrentActText.text = m_player.actController.currentAct.data.Name;
 
-            uiCurrentActText.text += " [" + _secondToDateText(lastActtTime) + "]";
+            uiCurrentActText.text += " [" + _secondToDateText(lastActTime) + "]";
 
             m_uiActTimerSize.x = m_uiActTimerMaxWidth * (1.0f - m_player.actController.currentActTimeRate);
             m_uiActTimerBarRTF.sizeDelta = m_uiActTimerSize;
@@ -1217,7 +1217,7 @@ public class GameSceneStage : StageManager.Stage
         uiCharisma.value = m_player.info.Charisma;
         uiAge.text = m_player.info.Age.ToString() + "岁";
         int s = m_world.worldData.season;
-        string autc = " ", tme = " ";
+        string hourText = " ", minuteText = " ";
         // Season 0 to 3 map to the four season names; any other value leaves the last text in
         // place.
         switch (s)
@@ -1237,21 +1237,21 @@ public class GameSceneStage : StageManager.Stage
         }
         if (m_world.worldData.hour < 10)
         {
-            autc = "0" + m_world.worldData.hour.ToString();
+            hourText = "0" + m_world.worldData.hour.ToString();
         }
         else
         {
-            autc = m_world.worldData.hour.ToString();
+            hourText = m_world.worldData.hour.ToString();
         }
         if (m_world.worldData.minute < 10)
         {
-            tme = "0" + m_world.worldData.minute.ToString();
+            minuteText = "0" + m_world.worldData.minute.ToString();
         }
         else
         {
-            tme = m_world.worldData.minute.ToString();
+            minuteText = m_world.worldData.minute.ToString();
         }
-        uiTime.text = autc + ":" + tme;
+        uiTime.text = hourText + ":" + minuteText;
         uiMoney.text = m_player.info.Money.ToString();
     }
 

@@ -277,9 +277,9 @@ public class MainGame : StageManager {
         // A null resolver stops the reader from fetching external DTDs or entities named in the
         // save file.
         xReader.XmlResolver = null;
-        string currentScene_GameScene_Scene = string.Empty;   // 当前场景
-        string currentName_GameScene_Object = string.Empty;
-        object currentLoad_GameScene_Object = null;
+        string sceneName = string.Empty;   // 当前场景
+        string objName = string.Empty;
+        object obj = null;
         try {
             while (xReader.Read()) {
                 if (xReader.NodeType == XmlNodeType.Element) {
@@ -317,17 +317,17 @@ public class MainGame : StageManager {
                             m_worldManager.characterManager.npcDict[namedNpcId].xml_load(xReader);
                             break;
                         case "Scene":
-                            currentScene_GameScene_Scene = xReader.GetAttribute("name");
-                            m_tempDatas[currentScene_GameScene_Scene] = new TempData();
+                            sceneName = xReader.GetAttribute("name");
+                            m_tempDatas[sceneName] = new TempData();
                             break;
                         // Object entries are filed under the most recent Scene element read, so a
                         // Scene must come before its Objects; an Object before any Scene indexes
                         // the dictionary with an empty key and throws, which the catch turns into
                         // a failed load.
                         case "Object":
-                            xml_loadObj(xReader, out currentLoad_GameScene_Object, out currentName_GameScene_Object);
-                            m_tempDatas[currentScene_GameScene_Scene].datas[currentName_GameScene_Object]
-                                = currentLoad_GameScene_Object;
+                            xml_loadObj(xReader, out obj, out objName);
+                            m_tempDatas[sceneName].datas[objName]
+                                = obj;
                             break;
                         // Any element name not listed here, including a nested one inside Player
                         // or Npc data that the character loaders leave unread, makes the whole

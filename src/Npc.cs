@@ -314,35 +314,35 @@ public class Npc : Character
         // order 0..3.
         bool t_bIsReacted = false;
 
-        _tryRection(0, ref t_bIsReacted, motion.ConId1, motion.ReAction1);
-        _tryRection(1, ref t_bIsReacted, motion.ConId2, motion.ReAction2);
-        _tryRection(2, ref t_bIsReacted, motion.ConId3, motion.ReAction3);
-        _tryRection(3, ref t_bIsReacted, motion.ConId4, motion.ReAction4);
+        _tryReaction(0, ref t_bIsReacted, motion.ConId1, motion.ReAction1);
+        _tryReaction(1, ref t_bIsReacted, motion.ConId2, motion.ReAction2);
+        _tryReaction(2, ref t_bIsReacted, motion.ConId3, motion.ReAction3);
+        _tryReaction(3, ref t_bIsReacted, motion.ConId4, motion.ReAction4);
     }
-    private void _tryRection(int num, ref bool isReacted, int conId, int rectionId)
+    private void _tryReaction(int index, ref bool isReacted, int conId, int reactionId)
     {
-        if (isReacted || m_reactFlag[num])
+        if (isReacted || m_reactFlag[index])
             return;
 
         // A reaction id of 0 or less marks an empty slot; a condition id of 0 or less means no
         // condition.
-        if (rectionId > 0)
+        if (reactionId > 0)
         {
             if (conId > 0)
             {
                 if (GameWorldManager.instance.player.CheckCondition(conId))
                 {
-                    if (reaction(rectionId))
+                    if (reaction(reactionId))
                     {
-                        m_reactFlag[num] = isReacted = true;
+                        m_reactFlag[index] = isReacted = true;
                     }
                 }
             }
             else
             {
-                if (reaction(rectionId))
+                if (reaction(reactionId))
                 {
-                    m_reactFlag[num] = isReacted = true;
+                    m_reactFlag[index] = isReacted = true;
                 }
             }
         }

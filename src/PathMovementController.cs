@@ -102,7 +102,7 @@ public class PathMovementController : MonoBehaviour
     private void _onMoving(float deltaTime)
     {
         // The z of position is kept through the move; only x and y follow the path.
-        float curRotat = transform.position.z;
+        float posZ = transform.position.z;
         float v = 0;
         switch (effect)
         {
@@ -138,7 +138,7 @@ public class PathMovementController : MonoBehaviour
             Vector3 v3_dire = m_path.points[idx] - m_path.points[idx - 1];
             Vector3 v3_dire_n = v3_dire.normalized;
             Vector3 v3_pos = m_path.points[idx - 1] + v3_dire_n * (m_travelDist - m_path.getDistance(idx - 1));
-            v3_pos.z = curRotat;
+            v3_pos.z = posZ;
             transform.position = v3_pos;
 
             //right or left
@@ -204,7 +204,7 @@ public class PathMovementController : MonoBehaviour
         if (m_travelDist >= m_path.totalDistance)
         {
             Vector3 v3_pos = m_path.points[m_path.points.Count - 1];
-            v3_pos.z = curRotat;
+            v3_pos.z = posZ;
             transform.position = v3_pos;
             
             _moveEnd();

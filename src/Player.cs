@@ -146,18 +146,18 @@ public class Player : Character
         _onBuffUpdate -= del;
     }
 
-    public void registerPlayerInfoChangedEvent(onConstitutionChanged del0, onWisdomChanged del1, onCharismaChanged del2)
+    public void registerPlayerInfoChangedEvent(onConstitutionChanged constitutionDel, onWisdomChanged wisdomDel, onCharismaChanged charismaDel)
     {
-        _onConstitutionChangedEvent += del0;
-        _onWisdomChangedEvent += del1;
-        _onCharismaChangedEvent += del2;
+        _onConstitutionChangedEvent += constitutionDel;
+        _onWisdomChangedEvent += wisdomDel;
+        _onCharismaChangedEvent += charismaDel;
     }
 
-    public void releasePlayerInfoChangedEvent(onConstitutionChanged del0, onWisdomChanged del1, onCharismaChanged del2)
+    public void releasePlayerInfoChangedEvent(onConstitutionChanged constitutionDel, onWisdomChanged wisdomDel, onCharismaChanged charismaDel)
     {
-        _onConstitutionChangedEvent -= del0;
-        _onWisdomChangedEvent -= del1;
-        _onCharismaChangedEvent -= del2;
+        _onConstitutionChangedEvent -= constitutionDel;
+        _onWisdomChangedEvent -= wisdomDel;
+        _onCharismaChangedEvent -= charismaDel;
     }
 
     #endregion
@@ -581,7 +581,7 @@ public class Player : Character
         {
             // Fields are matched by comparing field handles, not indexes. The UI popup and the
             // event fire only when the value actually changed.
-            if (info.getFiled(ModifyType) == info.getFiled("Constitution"))
+            if (info.getField(ModifyType) == info.getField("Constitution"))
             {
                 _showUpUI(0);
                 if (_onConstitutionChangedEvent != null)
@@ -589,13 +589,13 @@ public class Player : Character
             }
             // The Wisdom and Charisma popups also need a subscriber. Constitution shows its popup
             // even when nobody is listening.
-            if (info.getFiled(ModifyType) == info.getFiled("Wisdom") && _onWisdomChangedEvent != null)
+            if (info.getField(ModifyType) == info.getField("Wisdom") && _onWisdomChangedEvent != null)
             {
                 _showUpUI(1);
                 if (_onWisdomChangedEvent != null)
                     _onWisdomChangedEvent();
             }
-            if (info.getFiled(ModifyType) == info.getFiled("Charisma") && _onCharismaChangedEvent != null)
+            if (info.getField(ModifyType) == info.getField("Charisma") && _onCharismaChangedEvent != null)
             {
                 _showUpUI(2);
                 if (_onCharismaChangedEvent != null)
@@ -717,7 +717,7 @@ public class Player : Character
         NewScene.Add(SceneID6);
         // Zero slots are dropped. Type 0 grants the remaining scenes without duplicates, and type
         // 1 revokes them.
-        NewScene = Func.RemoveAllZeroFormIntList(NewScene);
+        NewScene = Func.RemoveAllZeroFromIntList(NewScene);
 
         if (ModifyType == 0 && NewScene.Count > 0)
         {
@@ -851,13 +851,13 @@ public class Player : Character
         return false;
     }
 
-    public void ContorlPlayerMaxValue()
+    public void ControlPlayerMaxValue()
     {
-        info.Money = Func.ContorlValueBetweenZeroToMax(info.Money, 100000000);
+        info.Money = Func.ControlValueBetweenZeroToMax(info.Money, 100000000);
         // Energy is capped at the sum of the three tier maxima.
-        info.Energy = Func.ContorlValueBetweenZeroToMax(info.Energy, info.L_Energy_Max + info.M_Energy_Max + info.H_Energy_Max);
-        info.Survival = Func.ContorlValueBetweenZeroToMax(info.Survival, Player.MaxSurvival);
-        info.Happiness = Func.ContorlValueBetweenZeroToMax(info.Happiness, Player.MaxHappiness);
+        info.Energy = Func.ControlValueBetweenZeroToMax(info.Energy, info.L_Energy_Max + info.M_Energy_Max + info.H_Energy_Max);
+        info.Survival = Func.ControlValueBetweenZeroToMax(info.Survival, Player.MaxSurvival);
+        info.Happiness = Func.ControlValueBetweenZeroToMax(info.Happiness, Player.MaxHappiness);
     }
 
     private bool _CheckConditionSub(int MainCon, int SubCon, float MinValue, float MaxValue)

@@ -506,7 +506,7 @@ public class PlayerActionController : ActionController
         // Each step narrows the pool in turn: drop zero ids, then condition, trigger time,
         // priority, and finally one id is picked by proportion.
         if (eventLists.Count > 0)
-            eventLists = Func.RemoveAllZeroFormIntList(eventLists);
+            eventLists = Func.RemoveAllZeroFromIntList(eventLists);
 
         if (eventLists.Count > 0)
             eventLists = eventManager.FilterCondition(eventLists, m_character);
@@ -518,7 +518,7 @@ public class PlayerActionController : ActionController
             eventLists = eventManager.FilterPriority(eventLists);
 
         if(eventLists.Count > 0)
-            eventID = eventManager.FliterProportion(eventLists);
+            eventID = eventManager.FilterProportion(eventLists);
 
         if (eventID != 0 && GameWorldManager.instance.eventManager.triggerEvent(eventID, m_character))
             return true;

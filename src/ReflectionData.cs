@@ -60,7 +60,7 @@ public class ReflectionData
         }
     }
     //获取数据字段
-    public FieldInfo getFiled(int index)
+    public FieldInfo getField(int index)
     {
         FieldInfo[] tempFields = this.GetType().GetFields();
         if (index >= tempFields.Length)
@@ -74,7 +74,7 @@ public class ReflectionData
     }
 
     //获取数据字段
-    public FieldInfo getFiled(string name)
+    public FieldInfo getField(string name)
     {
         FieldInfo[] tempFields = this.GetType().GetFields();
         foreach (var item in tempFields)

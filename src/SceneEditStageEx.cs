@@ -268,11 +268,11 @@ public class SceneEditStageEx : StageManager.Stage
         // Drags the camera against the finger; m_screenTouchDownPos is not updated, so the offset
         // keeps being taken from the first touch point.
         Vector3 tempOffsetPos = touchPos - m_screenTouchDownPos;
-        Vector3 tempCamerPos = Camera.main.transform.position;
-        tempCamerPos.x -= tempOffsetPos.x;
-        tempCamerPos.y -= tempOffsetPos.y;
+        Vector3 tempCameraPos = Camera.main.transform.position;
+        tempCameraPos.x -= tempOffsetPos.x;
+        tempCameraPos.y -= tempOffsetPos.y;
         //摄像机位移
-        Camera.main.transform.position = m_sceneEditor.revisePosWithCamera(tempCamerPos);
+        Camera.main.transform.position = m_sceneEditor.revisePosWithCamera(tempCameraPos);
     }
     /// <summary>
     /// 屏幕触碰拿下响应

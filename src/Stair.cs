@@ -2,13 +2,13 @@ using UnityEngine;
 
 //
 // Summary:
-//     楼梯类: a walkable line from top to buttom
+//     楼梯类: a walkable line from top to bottom
 [AddComponentMenu("场景/楼梯")]
 public class Stair : Part
 {
     private BoxCollider2D bc;
     public Vector3 top = new Vector3();
-    public Vector3 buttom = new Vector3();
+    public Vector3 bottom = new Vector3();
 
     public Stair()
     {
@@ -31,6 +31,6 @@ public class Stair : Part
         Vector3 tempv = new Vector3(0f, bc.size.y * scale.y * 0.5f, 0f);
 
         top = Func.vectorRotate(center + tempv, transform.eulerAngles.z) + transform.position;
-        buttom = Func.vectorRotate(center - tempv, transform.eulerAngles.z) + transform.position;
+        bottom = Func.vectorRotate(center - tempv, transform.eulerAngles.z) + transform.position;
     }
 }

@@ -5,7 +5,7 @@ public struct TBL_Event
     /// </summary>
     public enum FlagMask
     {
-        RandomTrggerEvent = 1 << 0,         // 该事件是否要进行随机抽取 0：必发事件 1 概率性事件
+        RandomTriggerEvent = 1 << 0,         // 该事件是否要进行随机抽取 0：必发事件 1 概率性事件
         RandomConditionTrueResult = 1 << 1, // 当有多个结局条件满足时，采取的随机性内容 0：按照声明顺序发生，优先度最高 1：随机选取其中一条
     }
     /// <summary>

@@ -242,7 +242,7 @@ public class TouchEventManager : MonoBehaviour
 
         // Among the overlapping parts, the one on the highest sorting layer in render order wins.
         // A part with no SpriteRenderer can never be picked.
-        int maxSortingLayerID = int.MinValue;
+        int maxLayerValue = int.MinValue;
         foreach (var hit in hits)
         {
             var p = hit.transform.GetComponent<Part>();
@@ -252,10 +252,10 @@ public class TouchEventManager : MonoBehaviour
             var sp = hit.transform.GetComponent<SpriteRenderer>();
             if (sp != null)
             {
-                int sortingLayerID = SortingLayer.GetLayerValueFromID(sp.sortingLayerID);
-                if (sortingLayerID > maxSortingLayerID)
+                int layerValue = SortingLayer.GetLayerValueFromID(sp.sortingLayerID);
+                if (layerValue > maxLayerValue)
                 {
-                    maxSortingLayerID = sortingLayerID;
+                    maxLayerValue = layerValue;
                     part = p;
                 }
             }

@@ -87,7 +87,7 @@ public class BuffTests : IDisposable
         Assert.True(bc.removeBuff(10, 999999, -1));
         Assert.Equal(0, get(Hunger));
         Assert.Empty(bc.buffs);
-        Assert.Empty(bc.buffClassDist);
+        Assert.Empty(bc.buffClassDict);
         Assert.Equal(4, buffUpdates);
     }
 
@@ -103,7 +103,7 @@ public class BuffTests : IDisposable
         Assert.True(bc.removeBuffWithClass(5, 2, -1));
         Assert.Equal(new[] { 11, 12 }, bc.buffs.ConvertAll(b => b.data.BuffId));
         Assert.True(player.removeBuffsWithClass(5));
-        Assert.False(bc.buffClassDist.ContainsKey(5));
+        Assert.False(bc.buffClassDict.ContainsKey(5));
         Assert.Equal(10, get(Hunger));                  // only buff 12's effect is left
     }
 
@@ -177,7 +177,7 @@ public class BuffTests : IDisposable
 
         Assert.Equal(2, loaded.getBuffCount(10));
         Assert.Equal(10, loaded.buffs[0].cycleTimer);
-        Assert.Equal(new[] { 1, 2 }, loaded.buffClassDist.Keys);
+        Assert.Equal(new[] { 1, 2 }, loaded.buffClassDict.Keys);
         Assert.Equal(30, get(Hunger));                  // loading applies nothing again
         loaded.removeBuff(10, 999999, -1);
         Assert.Equal(10, get(Hunger));

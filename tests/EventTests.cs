@@ -127,11 +127,11 @@ public class EventTests : IDisposable
         Assert.Equal(new[] { 1, 2 }, ids);
 
         for (int i = 0; i < 20; i++)
-            Assert.Equal(1, mgr.FliterProportion(ids));   // event 2 weighs 0
+            Assert.Equal(1, mgr.FilterProportion(ids));   // event 2 weighs 0
         ev(5, flag: 0, proportion: 0);                      // a certain event goes before random ones
-        Assert.Equal(5, mgr.FliterProportion(new List<int> { 1, 5 }));
+        Assert.Equal(5, mgr.FilterProportion(new List<int> { 1, 5 }));
         ev(1, proportion: 0);
-        Assert.Equal(1, mgr.FliterProportion(ids));         // no weight at all: the first
+        Assert.Equal(1, mgr.FilterProportion(ids));         // no weight at all: the first
     }
 
     [Fact]

@@ -86,7 +86,7 @@ public class MapTests
         Map map = fresh();
         map.addMainPathByLine(new Vector2(0, 0), new Vector2(10, 0));
         map.addMainPathByLine(new Vector2(0, 3), new Vector2(10, 3));
-        map.addMainPathByLine(new Vector2(6, 3), new Vector2(8, 0));        // stair top, buttom
+        map.addMainPathByLine(new Vector2(6, 3), new Vector2(8, 0));        // stair top, bottom
 
         Vector3[] pts = route(map, new Vector2(1, 0), new Vector2(2, 3), new Vector2(0, 0.5f));
         Assert.Equal(new[] { new Vector3(1, 0.5f), new Vector3(8, 0.5f), new Vector3(6, 3.5f), new Vector3(2, 3.5f) }, pts);
