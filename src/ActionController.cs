@@ -215,8 +215,7 @@ public class ActionController
         {
             return false;
         }
-        bool isPushAct = this._onPushAction(act);
-        return isPushAct;
+        return this._onPushAction(act);
     }
 
     public void cancelCurrentAction(InterruptType interruptType = InterruptType.Compel, bool leave = true)

@@ -127,7 +127,6 @@ public class Character : Part {
 	void Awake(){
 		m_movement = transform.GetComponent<PathMovementController> ();
 		m_movement.registerEvent (_onFlip, _onMoveStart, _onMoveEnd,_onVerticalMovement);
-		BoxCollider2D col = GetComponent<BoxCollider2D> ();
 		m_animator = GetComponentInChildren<CharacterAnimator> ();
 		idle ();
 		m_layer = transform.position.z;
@@ -578,10 +577,8 @@ public class Character : Part {
 	public void immediatelyMoveTo(Vector2 destination, bool isRight){
 		m_movement.halt ();
 		idle ();
-		Transform transform = this.transform;
 		Vector3 position = transform.position;
-		Map instance = Map.instance;
-		if (instance.getVerticalLineIntersection (destination, ref m_lastDest)) {
+		if (Map.instance.getVerticalLineIntersection (destination, ref m_lastDest)) {
 			position.x = m_lastDest.x;
 			position.y = m_lastDest.y;
 		} else {
@@ -612,22 +609,22 @@ public class Character : Part {
 
 	public bool moveTo(Vector2 destination)
 	{
-		m_movement.setFacingRight( transform.localScale.x < 0 ? false : true );
+		m_movement.setFacingRight( transform.localScale.x >= 0 );
 		Map mapInst = Map.instance;
-		bool posDiff = mapInst.getVerticalLineIntersection (destination, ref m_lastDest);
-		if ( posDiff ){
+		bool onMap = mapInst.getVerticalLineIntersection (destination, ref m_lastDest);
+		if ( onMap ){
 			// The origin sample point is shifted by posOffset, the same offset added back onto
 			// path points and teleports, and 0.01 lower in y. Origin is only refreshed when the
 			// destination projects onto the map; otherwise the previous m_lastOrigin is used for
 			// the distance check below.
-			posDiff = mapInst.getVerticalLineIntersection( transform.position - new Vector3(posOffset.x,posOffset.y-0.01f), ref m_lastOrigin );
+			onMap = mapInst.getVerticalLineIntersection( transform.position - new Vector3(posOffset.x,posOffset.y-0.01f), ref m_lastOrigin );
 		}
 		// Returning false means "already there": callers treat it as arrival and start the action
 		// at once instead of waiting for a move-end event that will never come.
 		if ( (m_lastDest - m_lastOrigin).magnitude <= 0.001f ){
 			return false;
 		}
-		if (posDiff ) {
+		if (onMap ) {
 			Map.Node head = mapInst.addSingleNode( m_lastOrigin );
 			Map.Node tail = mapInst.addSingleNode( m_lastDest );
 			if( head != null && tail != null){
@@ -767,9 +764,7 @@ public class Character : Part {
 			if ( actController.nextAct == m_targetAct &&((Vector2)m_targetAct.part.transform.position-(Vector2)transform.position).magnitude  <= 0.001f){
 				_onArrivedTargetAct();
 			}else{
-				if ( m_targetAct != null ){
-					m_targetAct.part.cancelBookSeat ( this );
-				}
+				m_targetAct.part.cancelBookSeat ( this );
 				// nextAct is dereferenced right away, so this assumes the controller still has a
 				// queued action when a move ends with a target set.
 				m_targetAct = actController.nextAct;

@@ -172,7 +172,7 @@ public class GameScene : MonoBehaviour
     private void _addAct(Action act)
     {
         // Actions are grouped per part in the order they are added.
-        if(m_actionDict.ContainsKey(act.part) == false)
+        if(!m_actionDict.ContainsKey(act.part))
         {
             m_actionDict[act.part] = new List<Action>();
         }
@@ -184,8 +184,6 @@ public class GameScene : MonoBehaviour
     {
         m_actionDict.Clear();
 
-        GameWorldManager manager = GameWorldManager.instance;
-
         //离开
         TBL_Action act = new TBL_Action();
         act.Name = "离开";
@@ -196,7 +194,7 @@ public class GameScene : MonoBehaviour
         _addAct(ac);
 
         //场景传送门表
-        foreach (GameScene scene in manager.sceneManager.scenes.Values)
+        foreach (GameScene scene in GameWorldManager.instance.sceneManager.scenes.Values)
         {
             if(scene == this)
             {
@@ -331,8 +329,6 @@ public class GameScene : MonoBehaviour
 
         bool result = true;
 
-        Transform trans = transform;
-
         Part[] parts = GetComponentsInChildren<Part>();
         foreach (Part part in parts)
         {
@@ -401,7 +397,7 @@ public class GameScene : MonoBehaviour
     }
     public bool loadConfigData(string filename)
     {
-        if (File.Exists(filename) == false)
+        if (!File.Exists(filename))
         {
             return false;
         }

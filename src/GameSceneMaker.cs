@@ -30,9 +30,9 @@ public class GameSceneMaker : MonoBehaviour {
 		DataPathManager.init ();
 		PrefabFactory.instance.load ();
 
-		m_player = ((GameObject)Instantiate (Resources.Load<GameObject> (playerPath))).GetComponent<Player> ();
+		m_player = Instantiate (Resources.Load<GameObject> (playerPath)).GetComponent<Player> ();
 
-		m_pathsViewer = ((GameObject)Instantiate (Resources.Load<GameObject> (pathsViewerPath))).GetComponent<PathsViewer> ();
+		m_pathsViewer = Instantiate (Resources.Load<GameObject> (pathsViewerPath)).GetComponent<PathsViewer> ();
 
 		m_scene = GetComponent<GameScene> ();
 

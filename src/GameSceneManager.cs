@@ -251,7 +251,7 @@ public class GameSceneManager : MonoBehaviour {
 		foreach (FileInfo fi in dir.GetFiles ()) {
 			if (fi.Extension == ".scene") {
 				// 从预设体中创建
-				GameScene g = Instantiate (baseGameScene) as GameScene;
+				GameScene g = Instantiate (baseGameScene);
 
 				g.loadConfigData(fi.FullName);
 

@@ -207,7 +207,6 @@ public class GameSceneStage : StageManager.Stage
 
     protected override void _onLeave()
     {
-        GameScene gameScene = m_sceneManager.currentScene;
         m_sceneManager.releaseSceneEvent(_beforeSceneChange, _onSceneChanged);
 
         // 还原玩家状态
@@ -477,9 +476,8 @@ public class GameSceneStage : StageManager.Stage
         {
             foreach (Buff buff in buffLst)
             {
-                TBL_Buff buffData = buff.data;
                 // Only buffs whose Flag has bit 1 set get a button.
-                if (Func.IsSomeValueInMask(buffData.Flag, 1))
+                if (Func.IsSomeValueInMask(buff.data.Flag, 1))
                 {
                     Button btn = Instantiate(uiObjBuffBtn);
                     btn.name = buff.data.Name;
@@ -986,13 +984,13 @@ public class GameSceneStage : StageManager.Stage
             case "buff":
                 if (args.Length > 1)
                 {
-                    if ((args[1] == "-c" && args.Length >= 3))
+                    if (args[1] == "-c" && args.Length >= 3)
                         _removeBuffClass(Convert.ToInt32(args[2]));
                     else
                     {
                         int cnt = (args.Length >= 3 ? Convert.ToInt32(args[2]) : 1);
                         int buffId = Convert.ToInt32(args[1]);
-                        _addBuff(Convert.ToInt32(args[1]), cnt);
+                        _addBuff(buffId, cnt);
                     }
                 }
                 break;
@@ -1216,11 +1214,10 @@ public class GameSceneStage : StageManager.Stage
         uiWisdom.value = m_player.info.Wisdom;
         uiCharisma.value = m_player.info.Charisma;
         uiAge.text = m_player.info.Age.ToString() + "岁";
-        int s = m_world.worldData.season;
         string hourText = " ", minuteText = " ";
         // Season 0 to 3 map to the four season names; any other value leaves the last text in
         // place.
-        switch (s)
+        switch (m_world.worldData.season)
         {
             case 0:
                 uiSeason.text = "春";

@@ -75,10 +75,6 @@ public class GameStartupStage : StageManager.Stage
         // 载入缓存
         if (!main_game.loadGameData())
         {
-            string filename = DataPathManager.saveData + "save.xml";
-            if (System.IO.File.Exists(filename))
-            {
-            }
             //创建新游戏
             game_world.resetGameData();
             main_game.createNewData();

@@ -283,7 +283,6 @@ public class GameWorldManager : MonoBehaviour
 
 		public void reset (double secTimer = 0)
 		{
-			_secTimer = 0.0;
 			_secTimer = secTimer;
 		}
 
@@ -367,9 +366,9 @@ public class GameWorldManager : MonoBehaviour
 			return false;
 		}
         characterManager.init(this, m_player);
-        MainGame.instance.registerOnGameDataLoadedEvent (new MainGame.onGameDataLoaded (_onGameDataLoaded));
+        MainGame.instance.registerOnGameDataLoadedEvent (_onGameDataLoaded);
 		// 场景
-		sceneManager.registerSceneEvent (new GameSceneManager.beforeSceneChangeDelegate (_beforeGameSceneChange), new GameSceneManager.onSceneChangedDelegate (_onGameSceneChanged));
+		sceneManager.registerSceneEvent (_beforeGameSceneChange, _onGameSceneChanged);
 		// 事件
 		eventManager.init ();
         // 清除角色和摘要
@@ -428,7 +427,7 @@ public class GameWorldManager : MonoBehaviour
         foreach (var itr in player.buffController.buffs) {
             // Only buffs whose Flag has bit mask 2 set are listed. Their names are joined one per
             // line.
-            if (Func.IsSomeValueInMask((int)itr.data.Flag, 2)) {
+            if (Func.IsSomeValueInMask(itr.data.Flag, 2)) {
                 if (buff_string != string.Empty) {
                     buff_string += '\n';
                 }

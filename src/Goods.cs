@@ -36,7 +36,7 @@ public class Goods :Part
 			// one object keep their relative order.
 			offset = character.layer - occupierList [occupierList.Count - 1].layer;
 		}
-		character.setLayer (transform.transform.position.z + offset, isSitFront);
+		character.setLayer (transform.position.z + offset, isSitFront);
 	}
 
 	protected void resetCharacterSortingLayer (Character character)

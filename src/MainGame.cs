@@ -307,8 +307,7 @@ public class MainGame : StageManager {
                             }
                             break;
                         case "Player":
-                            Player player = m_worldManager.player;
-                            player.xml_load(xReader);
+                            m_worldManager.player.xml_load(xReader);
                             break;
                         case "Npc":
                             int namedNpcId = Convert.ToInt32(xReader.GetAttribute("id"));

@@ -52,7 +52,7 @@ public class PartLibrary
         if (m_parts.ContainsKey(partId))
         {
             // Returns a new instance, never the prefab itself; an unknown id gives null.
-            return MonoBehaviour.Instantiate(m_parts[partId]) as Part;
+            return MonoBehaviour.Instantiate(m_parts[partId]);
         }
 
         return null;
@@ -132,15 +132,15 @@ public class PartLibrary
                 break;
             case Part.Type.ROAD:
                 Road rd = t_part as Road;
-                m_roads[rd.partId] = t_part as Road;
+                m_roads[rd.partId] = rd;
                 break;
             case Part.Type.STAIR:
                 Stair sr = t_part as Stair;
-                m_stairs[sr.partId] = t_part as Stair;
+                m_stairs[sr.partId] = sr;
                 break;
             case Part.Type.GATE:
                 Gate g = t_part as Gate;
-                m_gates[g.partId] = t_part as Gate;
+                m_gates[g.partId] = g;
                 break;
             case Part.Type.GATEWAY:
                 Gateway gw = t_part as Gateway;

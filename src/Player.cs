@@ -533,14 +533,14 @@ public class Player : Character
         {
             float RelatedPercent_Min, RelatedPercent_Max;
             Func.SplitNumToMinAndMax(PercentMinMax, out RelatedPercent_Min, out RelatedPercent_Max);
-            RevisePercentage2 = Func.GetRateBetweenTwoBorder(info.getFieldValue<float>( RelatedType), (float)RelatedValue, RelatedPercent_Min, RelatedPercent_Max);
+            RevisePercentage2 = Func.GetRateBetweenTwoBorder(info.getFieldValue<float>( RelatedType), RelatedValue, RelatedPercent_Min, RelatedPercent_Max);
         }
 
         float NowValue = info.getFieldValue<float>(ModifyType);
         // The change is (current × percent/100 + flat amount) × related rate × energy percent/100
         // × count. For example, current 200, percent 10, flat 5, related rate 1, energy 100 and
         // count 2 give (20+5)×1×1×2 = 50.
-        AdjustValue = ((NowValue * ((float)PercentRevise / 100f) + ValueRevise) * RevisePercentage2 * ((float)RevisePercentage / 100f)) * count;
+        AdjustValue = ((NowValue * (PercentRevise / 100f) + ValueRevise) * RevisePercentage2 * (RevisePercentage / 100f)) * count;
         float FinalValue = NowValue + AdjustValue;
         float ReviseMin, ReviseMax;
         Func.SplitNumToMinAndMax(ReviseMinMax, out ReviseMin, out ReviseMax);
@@ -592,14 +592,12 @@ public class Player : Character
             if (info.getField(ModifyType) == info.getField("Wisdom") && _onWisdomChangedEvent != null)
             {
                 _showUpUI(1);
-                if (_onWisdomChangedEvent != null)
-                    _onWisdomChangedEvent();
+                _onWisdomChangedEvent();
             }
             if (info.getField(ModifyType) == info.getField("Charisma") && _onCharismaChangedEvent != null)
             {
                 _showUpUI(2);
-                if (_onCharismaChangedEvent != null)
-                    _onCharismaChangedEvent();
+                _onCharismaChangedEvent();
             }
         }
         return AdjustValue;
@@ -622,7 +620,7 @@ public class Player : Character
                 float RevisePercent2 = 1;
                 float RelatedPercent_Min, RelatedPercent_Max;
                 Func.SplitNumToMinAndMax(Value_6, out RelatedPercent_Min, out RelatedPercent_Max);
-                RevisePercent2 = Func.GetRateBetweenTwoBorder(info.getFieldValue<float>((int)Value_4), (float)Value_5,RelatedPercent_Min,RelatedPercent_Max);
+                RevisePercent2 = Func.GetRateBetweenTwoBorder(info.getFieldValue<float>((int)Value_4), Value_5,RelatedPercent_Min,RelatedPercent_Max);
                 CountRate *= RevisePercent2;
             }
             List<int> randomBuff = new List<int>();
@@ -679,7 +677,7 @@ public class Player : Character
                 float RevisePercent2 = 1;
                 float RelatedPercent_Min, RelatedPercent_Max;
                 Func.SplitNumToMinAndMax(Value_6, out RelatedPercent_Min, out RelatedPercent_Max);
-                RevisePercent2 = Func.GetRateBetweenTwoBorder(info.getFieldValue<float>((int)Value_4), (float)Value_5, RelatedPercent_Min, RelatedPercent_Max);
+                RevisePercent2 = Func.GetRateBetweenTwoBorder(info.getFieldValue<float>((int)Value_4), Value_5, RelatedPercent_Min, RelatedPercent_Max);
                 CountRate *= RevisePercent2;
             }
             if (ModifyType == 0)

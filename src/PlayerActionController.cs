@@ -279,7 +279,7 @@ public class PlayerActionController : ActionController
             else             
             {
                 // 检查金币是否够支付行为花销
-                if ( checkGoldCost( m_currentAct ) == false )
+                if ( !checkGoldCost( m_currentAct ) )
                 {
                     cancelCurrentAction( InterruptType.NoMoney, true );
                 }
@@ -305,8 +305,7 @@ public class PlayerActionController : ActionController
                 //判断是否达到BreakCon1强制打断条件
                 if(m_currentAct.data.BreakConId1 != 0)
                 {
-                    var flag = m_character.CheckCondition(m_currentAct.data.BreakConId1, 0);
-                    if(flag == true)
+                    if(m_character.CheckCondition(m_currentAct.data.BreakConId1, 0))
                     {
                         m_character.reaction(m_currentAct.data.BreakReAction1);
                         cancelCurrentAction(InterruptType.Compel, true);
@@ -316,8 +315,7 @@ public class PlayerActionController : ActionController
                 //判断是否达到BreakCon2强制打断条件
                 if(m_currentAct.data.BreakConId2 != 0)
                 {
-                    var flag = m_character.CheckCondition(m_currentAct.data.BreakConId2, 0);
-                    if(flag == true)
+                    if(m_character.CheckCondition(m_currentAct.data.BreakConId2, 0))
                     {
                         m_character.reaction(m_currentAct.data.BreakReAction2);
                         cancelCurrentAction(InterruptType.Compel, true);

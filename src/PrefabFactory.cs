@@ -104,8 +104,7 @@ public class PrefabFactory
         name = string.Empty;
         tempDataType = null;
 
-        // This array is replaced by TryGetValue, which sets it to null when the id is missing.
-        var partInfo = new string[2];
+        string[] partInfo;
 
         //创建信息中是否有该编号的零件
         if ( !m_partNameList.TryGetValue( partId, out partInfo ) )
@@ -121,7 +120,7 @@ public class PrefabFactory
         Part part = m_gameObjList[partInfo[1]].GetComponent<Part>();
 
         // Reads the cached prefab's component without instantiating it.
-        name = part.name.Clone() as string;
+        name = part.name;
         tempDataType = part.tempDataType;        
     }
     /// <summary>

@@ -80,10 +80,6 @@ public class SceneEditStageEx : StageManager.Stage
             item.releaseTouchEventDrag(_onPartTouchDrag);
         }
 
-        // These locals are computed and then not used.
-        Rect tempRect = Camera.main.pixelRect;
-        Vector2 tempSize = tempRect.size;
-        tempSize.Set(m_sceneEditor.camSize.x, m_sceneEditor.camSize.y);
         m_sceneEditor.pathsViewer.gameObject.SetActive(false);
 
     }
@@ -112,13 +108,11 @@ public class SceneEditStageEx : StageManager.Stage
         // The button turns red while the path view is hidden and white while it is shown.
         if(m_sceneEditor.pathsViewer.isActiveAndEnabled)
         {
-            Text showPathBtnText = btn.GetComponentInChildren<Text>();
             btn.image.color = Color.red;
             m_sceneEditor.pathsViewer.gameObject.SetActive(false);
         }
         else
         {
-            Text showPathBtnText = btn.GetComponentInChildren<Text>();
             btn.image.color = Color.white;
             m_sceneEditor.pathsViewer.gameObject.SetActive(true);
         }
@@ -245,8 +239,7 @@ public class SceneEditStageEx : StageManager.Stage
     /// </summary>
     public void onRecycleBinEnter()
     {
-        Vector3 tempVector = new Vector3(1.2f, 1.2f, 1f);
-        recycleBinButtonUI.transform.localScale = tempVector;
+        recycleBinButtonUI.transform.localScale = new Vector3(1.2f, 1.2f, 1f);
         m_isRecycleBinEntered = true;
     }
     /// <summary>
@@ -254,8 +247,7 @@ public class SceneEditStageEx : StageManager.Stage
     /// </summary>
     public void onRecycleBinExit()
     {
-        Vector3 tempVector = new Vector3(1f, 1f, 1f);
-        recycleBinButtonUI.transform.localScale = tempVector;
+        recycleBinButtonUI.transform.localScale = new Vector3(1f, 1f, 1f);
         m_isRecycleBinEntered = false;
     }
     /// <summary>

@@ -117,7 +117,7 @@ public class SceneEditor : StageManager
         }
 
         // As GameSceneMaker: the path view from its prefab, touches from this object's manager.
-        m_pathsViewer = ((GameObject)Instantiate(Resources.Load<GameObject>(m_pathsViewerPath))).GetComponent<PathsViewer>();
+        m_pathsViewer = Instantiate(Resources.Load<GameObject>(m_pathsViewerPath)).GetComponent<PathsViewer>();
         m_touchEventManager = GetComponent<TouchEventManager>();
         
         m_sceneManager = GetComponentInChildren<GameSceneManager>();

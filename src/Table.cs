@@ -51,7 +51,7 @@ public class Table
         var fieldLoaders = new FieldLoader[fieldCount];
         var typeInfo = reader.Read((int)fieldCount);
         // This int is read to move past it in the stream; nothing else here uses it.
-        var byteStep = reader.ReadInt();
+        reader.ReadInt();
         for (var i = 0; i < typeInfo.Length; ++i)
         {
             // The type byte keeps its array flag in bit 64 and the base type in its low six bits,

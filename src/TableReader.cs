@@ -44,7 +44,7 @@ public class TableReader
     }
     public bool ReadBool()
     {
-        return Read(1)[0] != 0 ? true : false;
+        return Read(1)[0] != 0;
     }
     public int ReadInt()
     {

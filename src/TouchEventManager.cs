@@ -95,10 +95,10 @@ public class TouchEventManager : MonoBehaviour
     public void update()
     {
         // 如果有按下操作
-        if (m_isMouseDown == true)
+        if (m_isMouseDown)
         {
             // 如果监测到松开
-            if (_isTouchUp() == true)
+            if (_isTouchUp())
             {
                 // 如果没选取到Part
                 if (m_currentPart == null)
@@ -134,7 +134,7 @@ public class TouchEventManager : MonoBehaviour
             }
         }
         // 如果有检测到按下操作
-        else if (_isTouchDown() == true)
+        else if (_isTouchDown())
         {
             m_isMouseDown = true;
 
@@ -178,7 +178,7 @@ public class TouchEventManager : MonoBehaviour
                         m_isMouseDown = false;
                     }
                     break;
-            };
+            }
         }
     }
 
@@ -195,7 +195,7 @@ public class TouchEventManager : MonoBehaviour
     /// </summary>
     private bool _isTouchDown()
     {
-        if (Input.GetMouseButtonDown(0) == true)
+        if (Input.GetMouseButtonDown(0))
         {
             // Presses on UI elements are ignored. Releases are not filtered, so a drag that
             // started in the scene still ends over UI.
@@ -210,7 +210,7 @@ public class TouchEventManager : MonoBehaviour
     /// </summary>
     private bool _isTouchUp()
     {
-        if (Input.GetMouseButtonUp(0) == true)
+        if (Input.GetMouseButtonUp(0))
         {
             return true;
         }
@@ -231,7 +231,7 @@ public class TouchEventManager : MonoBehaviour
         // 按键+双指
         else if (screenTouchMode == ScreenTouchMode.LeftCtrl_TwoFingers)
         {
-            if (Input.GetKey(KeyCode.LeftControl) == true)
+            if (Input.GetKey(KeyCode.LeftControl))
                 return 1;
         }
 
