@@ -260,7 +260,7 @@ public class Npc : Character
         info.Age += addYear;
         // The switch to the second face happens once, when age first reaches the configured
         // threshold; it never goes back.
-        if ((faceAgeType == 0) && (info.Age >= GameWorldManager.instance.system.character2ndFaceAge))
+        if ((faceAgeType == FaceAgeType.KID) && (info.Age >= GameWorldManager.instance.system.character2ndFaceAge))
         {
             faceAgeType = 1;
         }
@@ -390,35 +390,35 @@ public class Npc : Character
     /// </summary>
     private bool _checkMBTI(int MBTIMask)
     {
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00001) && info.EI > 0)  //EI mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.E) && info.EI > 0)  //EI mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00002) && info.EI < 0)  //EI mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.I) && info.EI < 0)  //EI mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00004) && info.SN > 0)  //SN mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.S) && info.SN > 0)  //SN mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00008) && info.SN < 0)  //SN mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.N) && info.SN < 0)  //SN mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00010) && info.FT > 0)  //FT mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.F) && info.FT > 0)  //FT mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00020) && info.FT < 0)  //FT mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.T) && info.FT < 0)  //FT mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00040) && info.PJ > 0)  //PJ mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.P) && info.PJ > 0)  //PJ mask
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 0x00080) && info.PJ < 0)  //PJ mask
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.J) && info.PJ < 0)  //PJ mask
         {
             return false;
         }

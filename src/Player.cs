@@ -289,7 +289,7 @@ public class Player : Character
     protected override void _onYearChanged(int addYear)
 	{
         info.Age += addYear;
-        if (base.faceAgeType == 0)
+        if (base.faceAgeType == FaceAgeType.KID)
         {
             if (info.Age >= GameWorldManager.instance.system.character2ndFaceAge)
             {
@@ -366,35 +366,35 @@ public class Player : Character
     /// </summary>
     private bool _checkMBTI(int MBTIMask)
     {
-        if (Func.IsSomeValueInMask(MBTIMask, 1) && info.EI > 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.E) && info.EI > 0)
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 2) && info.EI < 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.I) && info.EI < 0)
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 4) && info.SN > 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.S) && info.SN > 0)
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 8) && info.SN < 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.N) && info.SN < 0)
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 16) && info.FT > 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.F) && info.FT > 0)
         {
             return false;            
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 32) && info.FT < 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.T) && info.FT < 0)
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 64) && info.PJ > 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.P) && info.PJ > 0)
         {
             return false;
         }
-        if (Func.IsSomeValueInMask(MBTIMask, 128) && info.PJ < 0)
+        if (Func.IsSomeValueInMask(MBTIMask, (int)TBL_Reaction.FlagMask.J) && info.PJ < 0)
         {
             return false;
         }
@@ -474,7 +474,7 @@ public class Player : Character
     private void ChooseAttributeMainType(int MainType, int SubType, float Value1, float Value2, float Value3, float Value4, float Value5, float Value6, string Text1, int Flag, int Chance, ref int ModifyType, ref float ModifyValue, int count = 1)
     {
         // Flag bit 2 forcibly cancels the current action before any effect type runs.
-        if (Func.IsSomeValueInMask(Flag, 2))
+        if (Func.IsSomeValueInMask(Flag, (int)TBL_AttributeFunction.FlagMask.BreakNowAction))
         {
             m_actController.cancelCurrentAction(ActionController.InterruptType.Compel, true);
         }
@@ -518,7 +518,7 @@ public class Player : Character
         float RevisePercentage;
         // Flag bit 1 scales the change by the current energy rate. Otherwise the change is applied
         // at 100 percent.
-        if (Func.IsSomeValueInMask(Flag, 1))
+        if (Func.IsSomeValueInMask(Flag, (int)TBL_AttributeFunction.FlagMask.UseEnergyRate))
             RevisePercentage = info.NowEnergyRate;
         else
             RevisePercentage = 100;
@@ -777,7 +777,7 @@ public class Player : Character
             // Flag bit 1 makes the non-zero conditions an OR, where the first pass returns true.
             // Otherwise they form an AND. In OR mode, when no condition is set, the result is
             // false. In AND mode it is true.
-            if(Func.IsSomeValueInMask(ConDefineTable[ConId].Flag, 1))
+            if(Func.IsSomeValueInMask(ConDefineTable[ConId].Flag, (int)TBL_ConditionFunction.FlagMask.OnlyOneTrue))
             {
                 if (ConDefineTable[ConId].MainCon1 != 0)
                 {
