@@ -2,8 +2,6 @@ using UnityEngine;
 using GAF.Core;
 using System;
 
-using ActionEvent = Action;
-
 public class ActionController
 {
     public enum InterruptType
@@ -20,17 +18,17 @@ public class ActionController
         Action start event is to notify the begining of the action.
         trigged without delay.
      */
-    public delegate void onActionStartDelegate(ActionEvent act);
+    public delegate void onActionStartDelegate(Action act);
     /* 
         Action ended event is to notify the end of the action. 
      */
-    public delegate void onActionEndedDelegate(ActionEvent act);
+    public delegate void onActionEndedDelegate(Action act);
 
     public delegate void onActionSupplementDelegate(Action act);
 
     public delegate void onActionInterruptedDelegate(Action act, InterruptType type);
-    public delegate void onNextActionCanceledDelegate(ActionEvent act);
-    public delegate void onPassiveActionStartDelegate(ActionEvent act);
+    public delegate void onNextActionCanceledDelegate(Action act);
+    public delegate void onPassiveActionStartDelegate(Action act);
 
     protected event onActionStartDelegate _onActionStartEvent;
     protected event onActionEndedDelegate _onActionEndedEvent;
